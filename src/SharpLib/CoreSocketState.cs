@@ -4,7 +4,7 @@ namespace SharpLib
   /// Channel lifecycle. Closed is zero, so a new channel starts Closed; Opening and Closing are
   /// transitional states.
   /// </summary>
-  public enum LinkState
+  public enum CoreSocketState
   {
     /// <summary>Неинициализировался/закрыт</summary>
     Closed, 

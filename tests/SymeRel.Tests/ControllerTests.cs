@@ -1,0 +1,130 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+
+using DevicePort;
+using SharpLib;
+using Xunit;
+
+namespace SymeRel.Tests
+{
+    /// <summary>
+    /// Эмулятор прибора стенда: CPluginSocket -> ChannelSocket -> MsrvAsync -> CoreSocket.
+    /// </summary>
+    public class ControllerTests
+    {
+        // Как BenchControl.CreateListPlugins.
+        private static CPluginSocket CreatePlugin(int port, Log log)
+        {
+            CPluginSocket plugin = new CPluginSocket();
+
+            plugin.Init();
+            plugin.DeviceTyp = MirevelDeviceTyp.Mirag_M8_03;
+            plugin.Channel.Msrv.Ver = MsrvVersion.Ver_10;
+            plugin.Channel.Msrv.TimeOut = 3000;
+            plugin.Config.Pass = "11111";
+            plugin.Config.Serial = 19800001;
+            plugin.Config.Enable = false;
+            plugin.Config.DestIp[0].Text = "localhost";
+            plugin.Config.DestPort = (ushort)port;
+            plugin.Config.TestPeriod = 25;
+
+            plugin.ModTraceListener += log.Add;
+            plugin.Channel.Msrv.ModTraceListener += log.Add;
+            return plugin;
+        }
+
+        [Fact]
+        public void PluginConnectsTestsAndDeliversEvent()
+        {
+            Log server = new Log();
+            DevicePortServer port = new DevicePortServer();
+            port.Line += server.Add;
+            port.Start(0);
+
+            Log log = new Log();
+            CPluginSocket plugin = CreatePlugin(port.Port, log);
+            plugin.Start();
+
+            Assert.True(Poll.Until(() => plugin.IsConnect && plugin.TimerTest.IsRun, 10000, plugin));
+            Assert.True(server.Has("Принят CFG_REQ"));
+
+            plugin.SendTest();
+            Assert.True(Poll.Until(() => log.Has("Принят TEST_ACK") && plugin.TimerTest.IsRun, 10000, plugin));
+
+            plugin.SendEvent(7, 2, MsrvEventTyp.SEC_SHLEIF_ALARM, 3);
+            Assert.True(Poll.Until(() => log.Has("События доставлены"), 10000, plugin));
+            Poll.Until(() => false, 1000, plugin);
+
+            Assert.Equal(1, server.Count("Событие: прибор 19800001, раздел 2, код 7 (SEC_SHLEIF_ALARM), данные 3"));
+            Assert.True(plugin.IsConnect);
+            port.Stop();
+        }
+
+        [Fact]
+        public void PluginWithNothingListeningSchedulesNextTry()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+
+            Log log = new Log();
+            CPluginSocket plugin = CreatePlugin(port, log);
+            plugin.Start();
+
+            Assert.True(Poll.Until(() => log.Has("Следующая попытка через 25 сек") && plugin.TimerTest.IsRun, 10000, plugin));
+            Assert.False(plugin.IsConnect);
+            Assert.Equal(25000, plugin.TimerTest.Period);
+        }
+
+        [Fact]
+        public void CheckPacketRejectsWrongKeyCrcAndLength()
+        {
+            byte[] packet = MsrvAsync.PreparePacket(MsrvVersion.Ver_10, MsrvTyp.Req, 0, 5, 1234, MsrvSubpacket.Test, new byte[] { 1, 2, 3 });
+
+            MsrvPacket result = new MsrvPacket();
+            Assert.Equal(MsrvError.Ok, MsrvAsync.CheckPacket(packet, 1234, ref result));
+            Assert.Equal(MsrvSubpacket.Test, result.Sp);
+            Assert.Equal(5u, result.SourceId);
+            Assert.Equal(new byte[] { 1, 2, 3 }, result.Data);
+
+            Assert.Equal(MsrvError.CrcBody, MsrvAsync.CheckPacket(packet, 4321, ref result));
+
+            byte[] header = (byte[])packet.Clone();
+            header[6] ^= 0x40;
+            Assert.Equal(MsrvError.CrcHeader, MsrvAsync.CheckPacket(header, 1234, ref result));
+
+            byte[] body = (byte[])packet.Clone();
+            body[body.Length - 2] ^= 0x01;
+            Assert.Equal(MsrvError.CrcBody, MsrvAsync.CheckPacket(body, 1234, ref result));
+
+            Assert.Equal(MsrvError.ErrorLen, MsrvAsync.CheckPacket(Mem.Clone(packet, 0, packet.Length - 1), 1234, ref result));
+        }
+
+        [Fact]
+        public void ParserSkipsBytesBeforeSign()
+        {
+            byte[] auth = null;
+            MsrvAsync client = new MsrvAsync("Client");
+            client.Init();
+            client.LocalId = 5;
+            client.OnWrite += (sender, data) => auth = data;
+            client.SendAuthReq();
+
+            byte[] ack = null;
+            MsrvAsync server = new MsrvAsync("Server");
+            server.Init();
+            server.LocalId = 5;
+            server.OnWrite += (sender, data) => ack = data;
+            server.Listen();
+
+            ByteList input = new ByteList(Encoding.ASCII.GetBytes("xxMSRxMx"));
+            input.AddBuffer(auth);
+            server.PutBuf(input.ToBuffer());
+
+            Assert.Equal(EProtoState.Opened, server.State);
+            Assert.NotNull(ack);
+        }
+    }
+}
