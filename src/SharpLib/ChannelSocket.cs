@@ -616,7 +616,7 @@ namespace SharpLib
         {
             TraceInfo("Передача теста");
 
-            _msrv.SendTestReq(modem, net, level);
+            _msrv.SendTest(modem, net, level);
 
             ADD_TASK(ETaskChannel.CHANNEL_TASK_SENDING);
         }
@@ -625,7 +625,7 @@ namespace SharpLib
         {
             TraceInfo("Передача записей");
 
-            _msrv.SendRecordReq(buf);
+            _msrv.SendRecord(buf);
 
             ADD_TASK(ETaskChannel.CHANNEL_TASK_SENDING);
         }

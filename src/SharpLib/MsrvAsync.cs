@@ -45,7 +45,7 @@ public class MsrvAsync : ProtoBase
 
     private bool m_Server;
     private CoreTimer m_hTimer;
-    private MsrvAsyncTask m_SubTask;
+    protected MsrvAsyncTask m_SubTask;
     private int m_Try;
     private int m_TimeOut;
     private MsrvVersion m_Ver;
@@ -323,10 +323,10 @@ public class MsrvAsync : ProtoBase
     {
         if (!m_Server)
         {
-            SendAuthReq();
-
             m_SubTask = MsrvAsyncTask.Auth;
             m_Try = MSRV_MAX_TRY_AUTH;
+
+            SendAuthReq();
         }
         else
         {
@@ -909,8 +909,8 @@ public class MsrvAsync : ProtoBase
 
     public void SendTest(int modem, int net, int level)
     {
-        SendTestReq(modem, net, level);
         SetTask(EProtoTask.Sending, EProtoResult.Ok);
+        SendTestReq(modem, net, level);
     }
 
     public void SendTest()
@@ -920,14 +920,14 @@ public class MsrvAsync : ProtoBase
 
     public void SendService(TimePacked time, int ch, UInt32 info)
     {
-        SendServiceReq(time, ch, info);
         SetTask(EProtoTask.Sending, EProtoResult.Ok);
+        SendServiceReq(time, ch, info);
     }
 
     public void SendRecord(byte[] buf)
     {
-        SendRecordReq(buf);
         SetTask(EProtoTask.Sending, EProtoResult.Ok);
+        SendRecordReq(buf);
     }
     #endregion
     #endregion

@@ -18,7 +18,7 @@ namespace SymeRel
         /// </summary>
         private ProtoMsrv _msrv;
 
-        private ChannelTcp _channelTcp;
+        private SocketClient _channelTcp;
 
         private AlmeviaDbProvider _dbProvider;
 
@@ -76,13 +76,13 @@ namespace SymeRel
             _dbProvider.Database.Pass = "<db-password>";
             _dbProvider.Init();
 
-            _channelTcp = new ChannelTcp();
+            _channelTcp = new SocketClient();
             _msrv = new ProtoMsrv();
             _msrv.Channel = _channelTcp;
             // Assigned again before each authorization, so this value only counts until the first
             // Auth click.
             _msrv.LocalId = DeviceSerial;
-            _msrv.Version = MsrvVersion.Ver_10;
+            _msrv.Ver = MsrvVersion.Ver_10;
             _msrv.TimeOut = 20000;
 
             // The channel, the protocol and the client sequence service all write to the same log.
@@ -184,8 +184,8 @@ namespace SymeRel
         /// </summary>
         private void ButtonTcpOpen_Click(object sender, RoutedEventArgs e)
         {
-            _channelTcp.Ip = ServerAddr;
-            _channelTcp.Port = ServerPort;
+            _channelTcp.RemoteIp = ServerAddr;
+            _channelTcp.RemotePort = ServerPort;
 
             Thread thread = new Thread(() => _channelTcp.Open());
             thread.Start();

@@ -19,7 +19,7 @@ namespace SymeRel
         private IDataProvider  _dataProvider;
         private DropShadowEffect _dropShadowEffect;
         private ProtoMsrv      _msrv;
-        private ChannelTcp     _channelTcp;
+        private SocketClient   _channelTcp;
         
         public ChannelTestTyp Typ
         {
@@ -138,13 +138,13 @@ namespace SymeRel
         {
             InitializeComponent();
 
-            _channelTcp = new ChannelTcp();
+            _channelTcp = new SocketClient();
             _msrv = new ProtoMsrv();
             _msrv.Channel = _channelTcp;
-            _msrv.Version = MsrvVersion.Ver_10;
+            _msrv.Ver = MsrvVersion.Ver_10;
             _msrv.TimeOut = 20000;
             _msrv.Break += OnBreakMsrv;
-            _msrv.PacketReceived += OnPacketMsrv;   
+            _msrv.OnPacket += OnPacketMsrv;   
             _channelTcp.ModDebug = DebugLevel.On;
             _msrv.ModDebug       = DebugLevel.On;
             _channelTcp.ModTraceListener += OnModuleTraceListener;
@@ -200,8 +200,8 @@ namespace SymeRel
 
         private void ButtonConnectClick(object sender, RoutedEventArgs e)
         {
-            _channelTcp.Ip   = _dataProvider.ServerAddr;
-            _channelTcp.Port = _dataProvider.ServerPort;
+            _channelTcp.RemoteIp   = _dataProvider.ServerAddr;
+            _channelTcp.RemotePort = _dataProvider.ServerPort;
 
             _msrv.LocalId = _dataProvider.DeviceSerial;
 
@@ -289,7 +289,7 @@ namespace SymeRel
 
         }
 
-        public ProtoError SendEvent(MsrvRecordEvent evt)
+        public EProtoError SendEvent(MsrvRecordEvent evt)
         {
             return _msrv.SendRecord(evt);
         }

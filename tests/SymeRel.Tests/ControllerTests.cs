@@ -62,6 +62,22 @@ namespace SymeRel.Tests
         }
 
         [Fact]
+        public void UnansweredRecordStaysQueued()
+        {
+            SilentPeer peer = new SilentPeer(19800001);
+
+            Log log = new Log();
+            CPluginSocket plugin = CreatePlugin(peer.Port, log);
+            plugin.Start();
+            Assert.True(Poll.Until(() => plugin.IsConnect && plugin.TimerTest.IsRun, 10000, plugin));
+
+            plugin.SendEvent(1, 0, MsrvEventTyp.SEC_MODE_OFF, -1);
+
+            Assert.True(Poll.Until(() => log.Has("События не доставлены"), 10000, plugin));
+            Assert.False(log.Has("События доставлены"));
+        }
+
+        [Fact]
         public void PluginWithNothingListeningSchedulesNextTry()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
