@@ -7,7 +7,6 @@ using System.Windows.Media;
 using SharpLib;
 using SharpLib.Win;
 using SharpLib.Hardware;
-using SharpLib.Tcp;
 
 namespace SymeRel
 {

@@ -137,6 +137,9 @@ namespace SymeRel
 		// Клиент. Запустить.
 		public void CliRun(ClientSeqModel model)
 		{
+			model.GroupStart = (int)Program.Config.StartNumberOfGroups;
+			model.ObjectStart = (int)Program.Config.StartNumberOfObjects;
+			model.DeviceStart = (int)Program.Config.StartNumberOfDevices;
 			model.StartThr(_fenlevelService, null);
 		}
 

@@ -115,6 +115,7 @@ namespace SymeRel
 
         void IDataProvider.AddMessage(string text)
         {
+            PART_logMemo.AddLine(text);
         }
 
         #endregion

@@ -123,6 +123,7 @@ namespace SymeRel
                 plugin.Config.DestIp[0].Text = DataProvider.ServerAddr;
                 plugin.Config.DestPort  = (ushort)DataProvider.ServerPort;
                 plugin.Config.TestPeriod = 25;
+                plugin.ModTraceListener += OnModTraceListener;
 
                 CoreExecute.RegisterModule(plugin);
                 _listPlugins.Add(plugin);
@@ -278,6 +279,7 @@ namespace SymeRel
                                 plugin.Config.DestIp[0].Text = DataProvider.ServerAddr;
                                 plugin.Config.DestPort = (ushort)DataProvider.ServerPort;
                                 plugin.Config.TestPeriod = 25;
+                                plugin.ModTraceListener += OnModTraceListener;
 
                                 CoreExecute.RegisterModule(plugin);
                                 _listPluginsAutoTest.Add(plugin);

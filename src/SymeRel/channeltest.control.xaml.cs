@@ -15,13 +15,13 @@ namespace SymeRel
     /// </summary>
     public partial class ChannelTestControl : UserControl
     {
-        private ChannelTestTyp _typ;
+        private AlmeviaChannelTyp _typ;
         private IDataProvider  _dataProvider;
         private DropShadowEffect _dropShadowEffect;
         private ProtoMsrv      _msrv;
         private SocketClient   _channelTcp;
         
-        public ChannelTestTyp Typ
+        public AlmeviaChannelTyp Typ
         {
             get 
             {
@@ -35,25 +35,25 @@ namespace SymeRel
                 _typ = value;
                 switch (_typ)
                 {
-                    case ChannelTestTyp.Gprs_1: 
+                    case AlmeviaChannelTyp.Gprs_1: 
                         PART_textBlockTitle.Text = "GRPS 1";
                         break;
-                    case ChannelTestTyp.Gprs_2: 
+                    case AlmeviaChannelTyp.Gprs_2: 
                         PART_textBlockTitle.Text = "GRPS 2";
                         break;
-                    case ChannelTestTyp.Eth: 
+                    case AlmeviaChannelTyp.Eth: 
                         PART_textBlockTitle.Text = "Eth";
                         break;
                 }
 
-                if (_typ == ChannelTestTyp.Eth)
+                if (_typ == AlmeviaChannelTyp.Eth)
                 {
                     PART_gridLevel.Visibility = Visibility.Collapsed;
                     PART_gridModemNet.Visibility = Visibility.Collapsed;
                     return;
                 }
 
-                if (_typ == ChannelTestTyp.Gprs_1)
+                if (_typ == AlmeviaChannelTyp.Gprs_1)
                 {
                     PART_buttonModem_1.IsChecked = true;
                     PART_buttonNet_1.IsChecked = true;
@@ -63,7 +63,7 @@ namespace SymeRel
                     return;
                 }
 
-                if (_typ == ChannelTestTyp.Gprs_2)
+                if (_typ == AlmeviaChannelTyp.Gprs_2)
                 {
                     PART_buttonModem_1.IsChecked = true;
                     PART_buttonNet_2.IsChecked = true;
@@ -210,12 +210,12 @@ namespace SymeRel
 
             // Gprs_1 always uses Gsm_1 and Network_1, whatever the buttons show. Only Gprs_2 takes
             // the modem and net from the user's choice.
-            if (Typ == ChannelTestTyp.Eth)
+            if (Typ == AlmeviaChannelTyp.Eth)
             {
                 client  = MsrvConfigIdClient.Ethernet;
                 network = MsrvConfigIdNetwork.Unknow;
             }
-            else if (Typ == ChannelTestTyp.Gprs_1)
+            else if (Typ == AlmeviaChannelTyp.Gprs_1)
             {
                 client  = MsrvConfigIdClient.Gsm_1;
                 network = MsrvConfigIdNetwork.Network_1;
@@ -276,7 +276,7 @@ namespace SymeRel
         private void ButtonTestClick(object sender, RoutedEventArgs e)
         {
             // An Ethernet test carries no modem, net or level.
-            if (Typ == ChannelTestTyp.Eth)
+            if (Typ == AlmeviaChannelTyp.Eth)
             {
                 _msrv.SendTest();
                 return;

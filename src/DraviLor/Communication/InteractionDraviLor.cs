@@ -104,7 +104,7 @@ namespace DraviLor.Communication
                 }
 
                 // The library writes a NUL-terminated string; only the bytes before the first zero
-                // are decoded with the system ANSI code page, and a string filling all 4096 bytes
+                // are decoded as windows-1251, and a string filling all 4096 bytes
                 // is taken whole.
                 byte[] buffer = new byte[4096];
                 dll_GetInfo(buffer, buffer.Length);
@@ -115,7 +115,7 @@ namespace DraviLor.Communication
                 }
                 if (i > 0)
                 {
-                    Info = Encoding.Default.GetString(buffer, 0, i);
+                    Info = ExtensionString.Ansi.GetString(buffer, 0, i);
                 }
                 else
                 {
@@ -203,7 +203,7 @@ namespace DraviLor.Communication
                     }
                     if (i > 0)
                     {
-                        resultStr = Encoding.Default.GetString(buffer, 0, i);
+                        resultStr = ExtensionString.Ansi.GetString(buffer, 0, i);
                     }
                     else
                     {
@@ -401,7 +401,7 @@ namespace DraviLor.Communication
                     }
                     if (i > 0)
                     {
-                        resultStr = Encoding.Default.GetString(buffer, 0, i);
+                        resultStr = ExtensionString.Ansi.GetString(buffer, 0, i);
                     }
                     else
                     {
@@ -438,7 +438,7 @@ namespace DraviLor.Communication
             }
             if (i > 0)
             {
-                return Encoding.Default.GetString(buffer, 0, i);
+                return ExtensionString.Ansi.GetString(buffer, 0, i);
             }
             else
             {
@@ -895,7 +895,7 @@ namespace DraviLor.Communication
                 }
                 if (i > 0)
                 {
-                    string xmls = Encoding.Default.GetString(data, 0, i);
+                    string xmls = ExtensionString.Ansi.GetString(data, 0, i);
                     XmlDocument xmlDodPc = new XmlDocument();
                     xmlDodPc.LoadXml(xmls);
                     return xmlDodPc;

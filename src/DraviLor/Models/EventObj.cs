@@ -187,9 +187,8 @@ namespace DraviLor.Models
                                 string s = xn.InnerText.Substring(i * 2, 2);
                                 byteArray2[i] = Hex2Dec(s);
                             }
-                            // Encoding.Default is the system ANSI code page, so the resulting text
-                            // depends on the machine's locale.
-                            EncryptData = Encoding.Default.GetString(byteArray2, 0, byteArray2.Count());
+                            // The library's text is windows-1251.
+                            EncryptData = SharpLib.ExtensionString.Ansi.GetString(byteArray2, 0, byteArray2.Count());
                         }
                         break;
 

@@ -1,0 +1,18 @@
+namespace SharpLib.Win
+{
+  /// <summary>Коды событий, которые клиентская библиотека сервера передает обработчику (callback)</summary>
+  public enum EClientLibEvent
+  {
+    CLIENT_LIB_EVENT_CREATE_OBJECT = 1,
+    CLIENT_LIB_EVENT_REMOVE_OBJECT = 2,
+    CLIENT_LIB_EVENT_SET_OBJECT = 3,
+    CLIENT_LIB_EVENT_CHANGE_OBJECT_GROUP = 4,
+    CLIENT_LIB_EVENT_CREATE_OBJECT_GROUP = 5,
+    CLIENT_LIB_EVENT_REMOVE_OBJECT_GROUP = 6,
+    CLIENT_LIB_EVENT_SET_OBJECT_GROUP = 7,
+    CLIENT_LIB_EVENT_SERVER_ONLINE = 8,
+    CLIENT_LIB_EVENT_SERVER_OFFLINE = 9,
+    CLIENT_LIB_EVENT_RECEIVER_OBJECT_SHEDULE = 10,
+    CLIENT_LIB_EVENT_RECEIVER_CAMERA_SHEDULE = 11
+  }
+}
