@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+using DraviLor.Communication;
+using DraviLor.Models;
+using SharpLib;
+using Xunit;
+
+namespace SymeRel.Tests
+{
+    /// <summary>
+    /// Клиенты сервера через InteractionDraviLor и заглушку клиентской библиотеки (stubs/ClientLib).
+    /// </summary>
+    public class ClientLibTests
+    {
+        public static readonly string LIBRARY = Path.Combine(AppContext.BaseDirectory, "MS_ServerClientLib.dll");
+
+        public static InteractionDraviLor Load()
+        {
+            InteractionDraviLor fenlevel = new InteractionDraviLor();
+            string error = "";
+            Assert.True(fenlevel.InitInteractionDraviLor(LIBRARY, ref error), error);
+            return fenlevel;
+        }
+
+        private static byte[] Request(string xml)
+        {
+            List<byte> buffer = new List<byte>(xml.ToBufferEx());
+            buffer.Add(0);
+            return buffer.ToArray();
+        }
+
+        private static uint Create(InteractionDraviLor fenlevel, int client, FenlevelOperation code, string xml)
+        {
+            byte[] answer = null;
+            string error = "";
+            Assert.True(fenlevel.FenlevelIoCtrl(client, (int)code, Request(xml), ref answer, ref error), error);
+            return BitConverter.ToUInt32(answer, 0);
+        }
+
+        [Fact]
+        public void ClientStoresUserGroupDeviceObjectAndLinks()
+        {
+            InteractionDraviLor fenlevel = Load();
+            List<EventObj> events = new List<EventObj>();
+            fenlevel.EventDraviLorSimple += (client, list) => { lock (events) events.AddRange(list); };
+
+            string error = "";
+            int cli = fenlevel.CreateConnectionCli(ref error);
+            Assert.True(fenlevel.Authorization(cli, "localhost", 5000, "admin", "admin", ref error), error);
+
+            uint user = fenlevel.AddUsers(cli, "<userlist><user><var name=\"ID\">0</var><var name=\"Role\">1</var>" +
+                "<var name=\"Name\">Клиент " + cli + "</var></user></userlist>", ref error);
+            uint group = Create(fenlevel, cli, FenlevelOperation.CreateGroup,
+                "<objectgrouplist><objectgroup><var name=\"ID\">0</var><var name=\"Name\">Тест группа</var><var name=\"Number\">1000</var></objectgroup></objectgrouplist>");
+            uint device = Create(fenlevel, cli, FenlevelOperation.CreateDevice,
+                "<devicelist><device><var name=\"ID\">0</var><var name=\"Number\">10000</var><var name=\"Name\">Тест устройство</var></device></devicelist>");
+            uint obj = Create(fenlevel, cli, FenlevelOperation.CreateObject,
+                "<objectlist><object><var name=\"ID\">0</var><var name=\"Group\">" + group + "</var><var name=\"Number\">100000</var>" +
+                "<var name=\"DeviceID\">0</var><var name=\"Partition\">0</var><var name=\"Name\">Тест объект</var><var name=\"Settings\">CanMove=1</var><var name=\"State\">65536</var></object></objectlist>");
+
+            byte[] answer = null;
+            byte[] attach = BitConverter.GetBytes(obj).Concat(BitConverter.GetBytes(device)).Concat(BitConverter.GetBytes(1)).ToArray();
+            Assert.True(fenlevel.FenlevelIoCtrl(cli, (int)FenlevelOperation.AttachDevice, attach, ref answer, ref error), error);
+            Assert.Empty(answer);
+            Assert.True(fenlevel.SetUserLink(cli, user, new List<uint> { obj }, ref error), error);
+
+            Dictionary<uint, UserPCN> users = fenlevel.GetUsers(cli, ref error);
+            Assert.Equal("Клиент " + cli, users[user].Name);
+            Assert.Equal(new List<uint> { obj }, users[user].ListID);
+
+            Dictionary<uint, Group> groups = fenlevel.LoadGroups(cli, ref error);
+            Assert.Equal("Тест группа", groups[group].Name);
+
+            MyObject loaded = fenlevel.LoadObjects(cli, ref error)[obj];
+            Assert.Equal((int)device, loaded.DeviceID);
+            Assert.Equal(1, loaded.Partition);
+            Assert.Equal(StateObject.Arm, loaded.StateObj);
+
+            Assert.True(fenlevel.FenlevelIoCtrl(cli, (int)FenlevelOperation.GetDeviceByNumber, BitConverter.GetBytes(10000), ref answer, ref error), error);
+            Assert.Contains("Тест устройство", fenlevel.CreateXml(answer, ref error).OuterXml);
+
+            Assert.True(Poll.Until(() => { lock (events) return events.Any(e => e.ObjectID == obj); }, 5000));
+            Assert.True(fenlevel.CloseConnectionCli(cli, ref error), error);
+        }
+
+        [Fact]
+        public void MissingLibraryIsReported()
+        {
+            InteractionDraviLor fenlevel = new InteractionDraviLor();
+            string error = "";
+
+            Assert.False(fenlevel.InitInteractionDraviLor(Path.Combine(AppContext.BaseDirectory, "MS_ServerClientLib_absent.dll"), ref error));
+            Assert.False(fenlevel.IsSuccessLoadDll);
+            Assert.StartsWith("Модуль связи с ПЦН не загружен", error);
+        }
+
+        [Fact]
+        public void UnauthorizedAndRepeatedAuthorizationAreRefused()
+        {
+            InteractionDraviLor fenlevel = Load();
+            string error = "";
+            int cli = fenlevel.CreateConnectionCli(ref error);
+            byte[] answer = null;
+
+            Assert.False(fenlevel.FenlevelIoCtrl(cli, (int)FenlevelOperation.GetUsers, new byte[0], ref answer, ref error));
+            Assert.Equal("Ошибка работы с ПЦН, клиент не авторизован", error);
+
+            Assert.True(fenlevel.Authorization(cli, "localhost", 5000, "admin", "admin", ref error), error);
+            Assert.False(fenlevel.Authorization(cli, "localhost", 5000, "admin", "admin", ref error));
+            Assert.Equal("Повторная авторизация, уже авторизован", error);
+
+            Assert.False(fenlevel.FenlevelIoCtrl(cli, (int)FenlevelOperation.GetGroupByNumber, BitConverter.GetBytes(77), ref answer, ref error));
+            Assert.Equal("Группа не найдена по номеру", error);
+            fenlevel.CloseConnectionCli(cli, ref error);
+        }
+    }
+}
