@@ -28,7 +28,7 @@ namespace SharpLib
         }
 
         /// <summary>
-        /// Выводятся только сообщения уровней, включенных в маску (по умолчанию все, кроме Debug).
+        /// Выводятся только сообщения уровней, включенных в маску (по умолчанию все).
         /// </summary>
         public DebugLevel ModDebug
         {
@@ -51,7 +51,7 @@ namespace SharpLib
             _modTyp = typ;
             _modTitle = title;
             _modIndex = index;
-            _modDebug = DebugLevel.Info | DebugLevel.Warn | DebugLevel.Error;
+            _modDebug = DebugLevel.On;
         }
 
         #endregion

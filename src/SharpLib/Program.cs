@@ -117,13 +117,13 @@ namespace SharpLib
         }
 
         /// <summary>
-        /// Привязка свойства элемента к тексту по ключу языковой таблицы.
+        /// Привязка свойства элемента к тексту языковой таблицы по ключу.
         /// </summary>
         public static void BindingLang(DependencyObject target, DependencyProperty property, string key)
         {
-            Binding binding = new Binding("[" + key + "]");
-            binding.Source = _lang;
-            binding.Mode = BindingMode.OneWay;
+            Binding binding = new Binding();
+            binding.Source = _lang[key];
+            binding.Mode = BindingMode.OneTime;
 
             BindingOperations.SetBinding(target, property, binding);
         }

@@ -186,6 +186,19 @@ static int remove_record(client_t *client, int kind, uint32_t id)
     return 0;
 }
 
+/* Убрать объекты пользователя */
+static void remove_links(client_t *client, uint32_t user)
+{
+    int kept = 0;
+    for (int i = 0; i < client->link_count; i++)
+        if (client->links[2 * i] != user) {
+            client->links[2 * kept] = client->links[2 * i];
+            client->links[2 * kept + 1] = client->links[2 * i + 1];
+            kept++;
+        }
+    client->link_count = kept;
+}
+
 static void queue_event(client_t *client, char *xml)
 {
     text_t *item = calloc(1, sizeof(text_t));
@@ -256,12 +269,12 @@ static int create_record(client_t *client, int kind, const char *request, answer
     return RESULT_OK;
 }
 
-static int delete_record(client_t *client, int kind, const char *request, const char *not_found)
+static int delete_record(client_t *client, int kind, const char *request, const char *not_found, uint32_t *id)
 {
     char *xml = extract_record(request, kind);
-    uint32_t id = xml ? (uint32_t)get_var_long(xml, "ID") : 0;
+    *id = xml ? (uint32_t)get_var_long(xml, "ID") : 0;
     free(xml);
-    if (!remove_record(client, kind, id)) {
+    if (!remove_record(client, kind, *id)) {
         set_error(client, not_found);
         return RESULT_ERROR;
     }
@@ -307,24 +320,10 @@ static int io_ctrl(client_t *client, int code, const unsigned char *in, int in_s
         return RESULT_OK;
     }
 
-    case OP_DELETE_USER: {
-        char *xml = extract_record(request, KIND_USER);
-        id = xml ? (uint32_t)get_var_long(xml, "ID") : 0;
-        free(xml);
-        if (!remove_record(client, KIND_USER, id)) {
-            set_error(client, "Пользователь не найден");
-            return RESULT_ERROR;
-        }
-        int kept = 0;
-        for (int i = 0; i < client->link_count; i++)
-            if (client->links[2 * i] != id) {
-                client->links[2 * kept] = client->links[2 * i];
-                client->links[2 * kept + 1] = client->links[2 * i + 1];
-                kept++;
-            }
-        client->link_count = kept;
-        return RESULT_OK;
-    }
+    case OP_DELETE_USER:
+        result = delete_record(client, KIND_USER, request, "Пользователь не найден", &id);
+        if (result == RESULT_OK) remove_links(client, id);
+        return result;
 
     case OP_GET_USER_LINKS:
         answer->data = malloc((size_t)client->link_count * 4 + 1);
@@ -340,13 +339,8 @@ static int io_ctrl(client_t *client, int code, const unsigned char *in, int in_s
             set_error(client, "Пользователь не найден");
             return RESULT_ERROR;
         }
-        int kept = 0;
-        for (int i = 0; i < client->link_count; i++)
-            if (client->links[2 * i] != arg) {
-                client->links[2 * kept] = client->links[2 * i];
-                client->links[2 * kept + 1] = client->links[2 * i + 1];
-                kept++;
-            }
+        remove_links(client, arg);
+        int kept = client->link_count;
         int added = (in_size - 4) / 4;
         client->links = realloc(client->links, (size_t)(kept + added) * 8 + 8);
         for (int i = 0; i < added; i++) {
@@ -456,7 +450,7 @@ static int io_ctrl(client_t *client, int code, const unsigned char *in, int in_s
         return create_record(client, KIND_DEVICE, request, answer, &id);
 
     case OP_DELETE_DEVICE:
-        return delete_record(client, KIND_DEVICE, request, "Устройство не найдено");
+        return delete_record(client, KIND_DEVICE, request, "Устройство не найдено", &id);
 
     default:
         set_error(client, "Неизвестный код запроса");
