@@ -1,5 +1,5 @@
 using System;
-using System.Text;
+using System.Linq;
 
 namespace SharpLib
 {
@@ -43,11 +43,12 @@ namespace SharpLib
         }
 
         /// <summary>
-        /// Каждый байт - один символ (обратно к string.ToAsciiBufferEx), символы через separator.
+        /// Шестнадцатеричная запись байтов через separator: { 1, 0xAB } и " " дают "01 AB"
+        /// (обратно к string.ToAsciiBufferEx без разделителя).
         /// </summary>
         public static string ToAsciiEx(this byte[] buffer, string separator)
         {
-            return string.Join(separator, Encoding.Latin1.GetString(buffer).ToCharArray());
+            return string.Join(separator, buffer.Select(x => x.ToString("X2")));
         }
     }
 }

@@ -68,11 +68,11 @@ namespace SharpLib
         }
 
         /// <summary>
-        /// Каждый символ - один байт (обратно к byte[].ToAsciiEx).
+        /// Байты из шестнадцатеричной записи: "01AB" дает { 1, 0xAB } (обратно к byte[].ToAsciiEx).
         /// </summary>
         public static byte[] ToAsciiBufferEx(this string value)
         {
-            return Encoding.Latin1.GetBytes(value);
+            return Convert.FromHexString(value);
         }
 
         /// <summary>
