@@ -269,11 +269,18 @@ static int create_record(client_t *client, int kind, const char *request, answer
     return RESULT_OK;
 }
 
-static int delete_record(client_t *client, int kind, const char *request, const char *not_found, uint32_t *id)
+/* id записи из XML запроса; 0 - нет записи */
+static uint32_t request_id(const char *request, int kind)
 {
     char *xml = extract_record(request, kind);
-    *id = xml ? (uint32_t)get_var_long(xml, "ID") : 0;
+    uint32_t id = xml ? (uint32_t)get_var_long(xml, "ID") : 0;
     free(xml);
+    return id;
+}
+
+static int delete_record(client_t *client, int kind, const char *request, const char *not_found, uint32_t *id)
+{
+    *id = request_id(request, kind);
     if (!remove_record(client, kind, *id)) {
         set_error(client, not_found);
         return RESULT_ERROR;
@@ -371,9 +378,7 @@ static int io_ctrl(client_t *client, int code, const unsigned char *in, int in_s
         return result;
 
     case OP_DELETE_GROUP: {
-        char *xml = extract_record(request, KIND_GROUP);
-        id = xml ? (uint32_t)get_var_long(xml, "ID") : 0;
-        free(xml);
+        id = request_id(request, KIND_GROUP);
         r = find_by_id(client, KIND_GROUP, id);
         if (!r) {
             set_error(client, "Группа не найдена");
