@@ -65,6 +65,9 @@ namespace SymeRel
 			// Извлекаем данные для заполнения вкладки
 			this.PART_listClientSeq.ItemsSource = _models;
 
+			// Инициализируем связь с сервером.
+			_fenlevelService = new InteractionDraviLor();
+
 			// Получаем имя файла.
 			string[] files = Directory.GetFiles(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "MS_ServerClientLib*.dll");
 			if (files.Length == 0)
@@ -73,8 +76,6 @@ namespace SymeRel
 				return;
 			}
 
-			// Инициализируем связь с сервером.
-			_fenlevelService = new InteractionDraviLor();
 			string exception = "";
 			// On failure the reason comes back through the ref string, and the event handlers are
 			// not attached.
