@@ -683,6 +683,8 @@ public class MsrvAsync : ProtoBase
                 {
                     case MsrvSubpacket.Auth:
                         if (m_SubTask != MsrvAsyncTask.Auth) return;
+                        // Отдельный шаг (не Open): следующий запрос не передается
+                        if (Task != EProtoTask.Opening) { m_SubTask = MsrvAsyncTask.None; return; }
                         
                         SendSyncReq();
                         m_hTimer.Start(m_TimeOut);
@@ -692,6 +694,7 @@ public class MsrvAsync : ProtoBase
 
                     case MsrvSubpacket.Sync:
                         if (m_SubTask != MsrvAsyncTask.Sync) return;
+                        if (Task != EProtoTask.Opening) { m_SubTask = MsrvAsyncTask.None; return; }
                         
                         SendCfgReq();
                         m_hTimer.Start(m_TimeOut);

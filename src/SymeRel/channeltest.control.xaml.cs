@@ -275,17 +275,18 @@ namespace SymeRel
 
         private void ButtonTestClick(object sender, RoutedEventArgs e)
         {
-            // An Ethernet test carries no modem, net or level.
+            // An Ethernet test carries no modem, net or level. The test waits for its ack on its
+            // own thread, so the window does not wait.
             if (Typ == AlmeviaChannelTyp.Eth)
             {
-                _msrv.SendTest();
+                new Thread(() => _msrv.SendTest()).Start();
                 return;
             }
 
             int modem = Modem;
             int net   = Net;
             int level = Level;
-            _msrv.SendTest(modem, net, level);        
+            new Thread(() => _msrv.SendTest(modem, net, level)).Start();
 
         }
 

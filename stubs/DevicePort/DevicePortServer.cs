@@ -1,7 +1,9 @@
 // Stand-in for the monitoring server's device port; not the server itself.
 // Each TCP connection is answered by the project's own MsrvAsync in server mode (IsServer, Listen):
-// it acks auth, sync, config and test requests; record requests are printed and acked.
+// it acks auth, sync, config and test requests; record requests are printed and acked; SendCommand
+// sends a command request on every open connection.
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -14,6 +16,7 @@ namespace DevicePort
     public class DevicePortServer
     {
         private TcpListener _listener;
+        private readonly List<MsrvAsync> _links = new List<MsrvAsync>();
 
         public int Port
         {
@@ -41,6 +44,20 @@ namespace DevicePort
         public void Stop()
         {
             _listener.Stop();
+        }
+
+        /// <summary>
+        /// Запрос команды на каждое открытое соединение; подтверждения печатает MsrvAsync.
+        /// </summary>
+        public void SendCommand(byte adr, byte cmd, byte[] data)
+        {
+            lock (_links)
+            {
+                foreach (MsrvAsync msrv in _links)
+                {
+                    if (msrv.IsOpened) msrv.SendCommandReq(adr, cmd, data);
+                }
+            }
         }
 
         private void Print(string text)
@@ -76,6 +93,7 @@ namespace DevicePort
             msrv.OnWrite += (sender, data) => sock.Send(data);
             msrv.OnPacket += (sender, packet) => OnPacket(msrv, packet);
             msrv.Listen();
+            lock (_links) _links.Add(msrv);
 
             byte[] buffer = new byte[4096];
             try
@@ -100,6 +118,7 @@ namespace DevicePort
             catch (SocketException)
             {
             }
+            lock (_links) _links.Remove(msrv);
             sock.Close();
             Print(string.Format("Прибор {0}: соединение закрыто", msrv.LocalId));
         }

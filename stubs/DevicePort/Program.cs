@@ -1,7 +1,10 @@
 // Stand-in for the monitoring server's device port: a console server on 127.0.0.1.
-// Usage: dotnet run --project stubs/DevicePort [port]   (default 14005, the settings' default)
+// Usage: dotnet run --project stubs/DevicePort [port]   (default 14005, the settings' default);
+// a console line "cmd ADR CODE [hex data]" sends a command request to every connected controller.
 using System;
 using System.Threading;
+
+using SharpLib;
 
 namespace DevicePort
 {
@@ -16,6 +19,22 @@ namespace DevicePort
             server.Start(port);
 
             Console.WriteLine("Порт приборов: 127.0.0.1:{0}", server.Port);
+
+            // Строка "cmd ADR CODE [hex data]": запрос команды на все открытые соединения;
+            // CODE - число или имя MsrvCommandCode.
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                byte adr;
+                MsrvCommandCode code;
+                if (words.Length < 3 || words[0] != "cmd" || !byte.TryParse(words[1], out adr) || !Enum.TryParse(words[2], out code))
+                {
+                    Console.WriteLine("cmd ADR CODE [hex data]");
+                    continue;
+                }
+                server.SendCommand(adr, (byte)code, words.Length > 3 ? words[3].ToAsciiBufferEx() : null);
+            }
             Thread.Sleep(Timeout.Infinite);
         }
     }

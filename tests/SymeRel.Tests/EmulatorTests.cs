@@ -52,6 +52,10 @@ namespace SymeRel.Tests
             MsrvRecordEvent evt = MsrvRecordEvent.Generate(MirevelDeviceTyp.Mirag_M8_03, (int)SERIAL, 1, 0, MsrvEventTyp.SEC_MODE_ON);
             Assert.Equal(EProtoError.None, msrv.SendRecord(evt));
 
+            // Каждая кнопка передает только свой запрос
+            Assert.Equal(1, server.Count("Принят AUTH_REQ"));
+            Assert.Equal(1, server.Count("Принят SYNC_REQ"));
+            Assert.Equal(1, server.Count("Принят CFG_REQ"));
             Assert.True(server.Has("Принят CFG_REQ (Client=Gsm_2, Network=Network_2)"));
             Assert.True(server.Has("Принят TEST_REQ (Модем=2, Сеть=2, Уровень=40)"));
             Assert.True(server.Has("Событие: прибор 19800005, раздел 0, код 2 (SEC_MODE_ON), данные -"));
