@@ -372,7 +372,8 @@ namespace SharpLib
 
         /// <summary>
         /// If the protocol is already open, the task ends successfully at once. Otherwise the
-        /// config identity is applied before Open.
+        /// password and serial are applied before Open; the client and network stay as the caller
+        /// set them (BenchControl.Start).
         /// </summary>
         private void OnPollOpenProto(int subtask)
         {
@@ -385,8 +386,6 @@ namespace SharpLib
                     _msrv.Pass = _config.Pass;
                     _msrv.LocalId = _config.Serial;
                     _msrv.ConfigChannel = MsrvConfigIdChannel.Mi;
-                    _msrv.ConfigClient = MsrvConfigIdClient.Gsm_1;
-                    _msrv.ConfigNetwork = MsrvConfigIdNetwork.Network_1;
 
                     _msrv.Open();
                     

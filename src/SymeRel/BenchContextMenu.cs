@@ -262,6 +262,12 @@ namespace SymeRel
 		}
 		private void itemEvent_Click(object sender, RoutedEventArgs e)
 		{
+			// Событие и его данные выбираются как в последовательностях; пауза ничего не передает.
+			WindowEventSeqItem window = new WindowEventSeqItem();
+			if (window.ShowDialog() == true && window.EventTyp != MsrvEventTyp.UNKNOW)
+			{
+				_owner.SendEvent(window.EventTyp, window.EventData);
+			}
 		}
 	}
 }

@@ -309,6 +309,7 @@ namespace SymeRel
 		}
 		public void StopEventSeq()
 		{
+			EventSeqTimerRand = 0;
 			EventSeqTimer = -1;
 			_eventSeqModel = null;
 		}

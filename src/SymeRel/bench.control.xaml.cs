@@ -120,7 +120,7 @@ namespace SymeRel
                 plugin.Config.Pass      = value.Pass;
                 plugin.Config.Serial    = (uint)value.Serial;
                 plugin.Config.Enable = false;
-                plugin.Config.DestIp[0].Text = DataProvider.ServerAddr;
+                plugin.Config.DestIp[0].Text = DataProvider.ServerAddr.ToIpEx().ToString();
                 plugin.Config.DestPort  = (ushort)DataProvider.ServerPort;
                 plugin.Config.TestPeriod = 25;
                 plugin.ModTraceListener += OnModTraceListener;
@@ -276,7 +276,7 @@ namespace SymeRel
                                 plugin.Config.Pass = "11111";
                                 plugin.Config.Serial = (uint)devSerial;
                                 plugin.Config.Enable = false;
-                                plugin.Config.DestIp[0].Text = DataProvider.ServerAddr;
+                                plugin.Config.DestIp[0].Text = DataProvider.ServerAddr.ToIpEx().ToString();
                                 plugin.Config.DestPort = (ushort)DataProvider.ServerPort;
                                 plugin.Config.TestPeriod = 25;
                                 plugin.ModTraceListener += OnModTraceListener;
@@ -296,7 +296,7 @@ namespace SymeRel
                     // Each user's block moves on by AmountOfDevices + 1. With 4 devices, serials
                     // S..S+3 are followed by S+5..S+8, leaving one number unused in between.
                     startDevSerial = startDevSerial + SharpLib.Program.Config.AmountOfDevices + 1;
-                    objectNumber = objectNumber + (int)(perUserInDev * (int)SharpLib.Program.Config.AmountOfGroups + 1);
+                    startObjectNumber = startObjectNumber + (int)(perUserInDev * (int)SharpLib.Program.Config.AmountOfGroups + 1);
                 }
 
             }

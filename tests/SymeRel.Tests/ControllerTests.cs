@@ -44,10 +44,14 @@ namespace SymeRel.Tests
 
             Log log = new Log();
             CPluginSocket plugin = CreatePlugin(port.Port, log);
+            // Как BenchControl.Start из пункта меню "GRPS 2"
+            plugin.Channel.Msrv.ConfigClient = MsrvConfigIdClient.Gsm_1;
+            plugin.Channel.Msrv.ConfigNetwork = MsrvConfigIdNetwork.Network_2;
             plugin.Start();
 
             Assert.True(Poll.Until(() => plugin.IsConnect && plugin.TimerTest.IsRun, 10000, plugin));
-            Assert.True(server.Has("Принят CFG_REQ"));
+            Assert.Equal(1, server.Count("Принят CFG_REQ"));
+            Assert.True(server.Has("Принят CFG_REQ (Client=Gsm_1, Network=Network_2)"));
 
             plugin.SendTest();
             Assert.True(Poll.Until(() => log.Has("Принят TEST_ACK") && plugin.TimerTest.IsRun, 10000, plugin));
