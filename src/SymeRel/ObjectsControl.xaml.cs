@@ -12,6 +12,11 @@ namespace SymeRel
     {
         /// <summary>Количество персонала в объекте по умолчанию.</summary>
         const int STAFF_COUNT_DEFAULT = 4;
+        /// <summary>Настройки объекта, привязанного к оборудованию; строки оканчиваются CRLF, как у сервера.</summary>
+        public const string OBJECT_SETTINGS_DEFAULT =
+            "CheckSuppression=1\r\nUseChannel.0=1\r\nUseChannel.1=0\r\nUseChannel.2=0\r\n" +
+            "Timer.0=0\r\nTimer.1=60\r\nTimer.2=30\r\nTimer.3=\r\nTimer.4=0\r\nTimer.5=120\r\n" +
+            "Timer.6=0\r\nTimer.7=0\r\nTimer.8=120\r\nTimer.9=300\r\n";
         /// <summary>Номер теста как генератор уникальных значений для оборудования, объектов, линий и т.д.</summary>
         int TestSerial
         {
@@ -209,22 +214,7 @@ namespace SymeRel
                     object2.DeviceId = device.Id;
                     object2.Razdel = razdelIndex;
                     // Every bound object gets the same settings text.
-                    object2.Settings.Value =
-@"CheckSuppression=1
-UseChannel.0=1
-UseChannel.1=0
-UseChannel.2=0
-Timer.0=0
-Timer.1=60
-Timer.2=30
-Timer.3=
-Timer.4=0
-Timer.5=120
-Timer.6=0
-Timer.7=0
-Timer.8=120
-Timer.9=300
-";
+                    object2.Settings.Value = OBJECT_SETTINGS_DEFAULT;
                     // A failed update stops all further binding; objects already updated keep
                     // their device.
                     if (!_dbProvider.Objects.Update(object2))

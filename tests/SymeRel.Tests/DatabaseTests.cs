@@ -42,7 +42,7 @@ namespace SymeRel.Tests
                 DbObjectItem item = db.Objects.Items.First(x => x.Number == TEST_SERIAL + number);
                 item.DeviceId = db.Devices.Items.First(x => x.Serial == TEST_SERIAL + number / 2).Id;
                 item.Razdel = number % 2;
-                item.Settings.Value = "UseChannel.0=1\r\nTimer.1=60\r\n";
+                item.Settings.Value = ObjectsControl.OBJECT_SETTINGS_DEFAULT;
                 Assert.True(db.Objects.Update(item));
             }
             foreach (DbObjectItem item in TestObjects(db))
@@ -68,6 +68,7 @@ namespace SymeRel.Tests
             Assert.Equal(device.Id, bound.DeviceId);
             Assert.Equal(1, bound.Razdel);
             Assert.Equal(60, bound.Settings.GetTimerOnline());
+            Assert.All(bound.Settings.Value.Split('\n').SkipLast(1), line => Assert.EndsWith("\r", line));
             Assert.Equal(db.Groups.SearchByNumber(TEST_SERIAL + 1).Id, bound.GroupId);
             Assert.Equal(32, db.Sensors.Items.Count);
             Assert.Equal(16, db.Staffs.Items.Count);
