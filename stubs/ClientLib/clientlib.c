@@ -1,11 +1,13 @@
 /*
  * Stand-in for the monitoring server's client library MS_ServerClientLib.dll (fenlevel_* exports),
- * which DraviLor's InteractionDraviLor loads; not the real library, and it talks to no server.
+ * which DraviLor's InteractionDraviLor loads; not the real library. fenlevel_Open connects to the
+ * host and port it is given, the client port of the server stand-in (stubs/DevicePort), and
+ * fenlevel_ReadEvent returns the events received there, one line of event XML each.
  * Each client handle keeps its own users, groups, objects, devices and user links in memory:
  * create requests store the record from the request XML and answer its 4-byte id, get requests
  * answer in the XML lists that ClientSeqModel and DraviLor/Models parse, delete requests remove
- * (a group takes its objects with it). A created object is queued as a client event
- * (Type 0, SubType 1) for fenlevel_ReadEvent and reported to the callback. Texts are windows-1251.
+ * (a group takes its objects with it). A created object or group is reported to the callback.
+ * Texts are windows-1251.
  *
  * Linux:   gcc -shared -fPIC -o MS_ServerClientLib.dll clientlib.c -lpthread
  * Windows: cl /LD clientlib.c /Fe:MS_ServerClientLib.dll
@@ -16,19 +18,34 @@
 #include <string.h>
 
 #ifdef _WIN32
+#include <winsock2.h>
+#include <ws2tcpip.h>
 #include <windows.h>
+#pragma comment(lib, "ws2_32.lib")
 #define EXPORT __declspec(dllexport)
 #define CALL __stdcall
 static CRITICAL_SECTION g_lock;
 #define LOCK() EnterCriticalSection(&g_lock)
 #define UNLOCK() LeaveCriticalSection(&g_lock)
+typedef SOCKET sock_t;
+#define NO_SOCKET INVALID_SOCKET
+#define close_socket closesocket
+#define set_nonblocking(s) do { u_long on = 1; ioctlsocket(s, FIONBIO, &on); } while (0)
 #else
 #include <pthread.h>
+#include <fcntl.h>
+#include <netdb.h>
+#include <sys/socket.h>
+#include <unistd.h>
 #define EXPORT __attribute__((visibility("default")))
 #define CALL
 static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 #define LOCK() pthread_mutex_lock(&g_lock)
 #define UNLOCK() pthread_mutex_unlock(&g_lock)
+typedef int sock_t;
+#define NO_SOCKET (-1)
+#define close_socket close
+#define set_nonblocking(s) fcntl(s, F_SETFL, fcntl(s, F_GETFL) | O_NONBLOCK)
 #endif
 
 /* ClientLibResult */
@@ -59,11 +76,6 @@ typedef struct record {
     struct record *next;
 } record_t;
 
-typedef struct text {
-    char *value;
-    struct text *next;
-} text_t;
-
 typedef struct client {
     int used;
     int open;
@@ -74,7 +86,9 @@ typedef struct client {
     record_t *records[KIND_COUNT];
     uint32_t *links;            /* пары: id пользователя, id объекта */
     int link_count;
-    text_t *events;
+    sock_t sock;                /* соединение с сервером */
+    char in[8192];              /* принятые строки событий */
+    int in_len;
     char error[256];
 } client_t;
 
@@ -197,15 +211,6 @@ static void remove_links(client_t *client, uint32_t user)
             kept++;
         }
     client->link_count = kept;
-}
-
-static void queue_event(client_t *client, char *xml)
-{
-    text_t *item = calloc(1, sizeof(text_t));
-    item->value = xml;
-    text_t **tail = &client->events;
-    while (*tail) tail = &(*tail)->next;
-    *tail = item;
 }
 
 /* Ответ: текст или двоичные данные, и событие для обработчика (выполняется вне блокировки). */
@@ -416,12 +421,6 @@ static int io_ctrl(client_t *client, int code, const unsigned char *in, int in_s
         if (result != RESULT_OK) return result;
         r = find_by_id(client, KIND_OBJECT, id);
         notify(answer, EVENT_CREATE_OBJECT, "objectlist", r->xml);
-        char *event = malloc(512);
-        snprintf(event, 512, "<eventlist><event><var name=\"Type\">0</var><var name=\"SubType\">1</var>"
-                 "<var name=\"ObjectID\">%u</var><var name=\"ObjectNumber\">%ld</var>"
-                 "<var name=\"ObjectGroupID\">%ld</var></event></eventlist>",
-                 id, get_var_long(r->xml, "Number"), group_id);
-        queue_event(client, event);
         return RESULT_OK;
     }
 
@@ -463,6 +462,30 @@ static int io_ctrl(client_t *client, int code, const unsigned char *in, int in_s
     }
 }
 
+/* Соединение с сервером; NO_SOCKET - никто не слушает */
+static sock_t connect_to(const char *host, int port)
+{
+    struct addrinfo hints, *list;
+    char service[16];
+    sock_t sock = NO_SOCKET;
+
+    memset(&hints, 0, sizeof(hints));
+    hints.ai_family = AF_INET;
+    hints.ai_socktype = SOCK_STREAM;
+    snprintf(service, sizeof(service), "%d", port);
+    if (getaddrinfo(host, service, &hints, &list) != 0) return NO_SOCKET;
+    for (struct addrinfo *a = list; a && sock == NO_SOCKET; a = a->ai_next) {
+        sock = socket(a->ai_family, a->ai_socktype, a->ai_protocol);
+        if (sock != NO_SOCKET && connect(sock, a->ai_addr, (int)a->ai_addrlen) != 0) {
+            close_socket(sock);
+            sock = NO_SOCKET;
+        }
+    }
+    freeaddrinfo(list);
+    if (sock != NO_SOCKET) set_nonblocking(sock);
+    return sock;
+}
+
 static client_t *get_client(int h)
 {
     return (h >= 0 && h < MAX_CLIENTS && g_clients[h].used) ? &g_clients[h] : NULL;
@@ -471,6 +494,8 @@ static client_t *get_client(int h)
 EXPORT int CALL fenlevel_Initialize(callback_t callback)
 {
 #ifdef _WIN32
+    WSADATA wsa;
+    WSAStartup(MAKEWORD(2, 2), &wsa);
     InitializeCriticalSection(&g_lock);
 #endif
     g_callback = callback;
@@ -507,21 +532,31 @@ EXPORT int CALL fenlevel_Create(void *param, int *h)
 
 EXPORT int CALL fenlevel_Open(int h, const char *host, int port, const char *login, const char *pass)
 {
+    sock_t sock = connect_to(host, port);
+
     LOCK();
     client_t *client = get_client(h);
-    if (client) {
-        snprintf(client->login, sizeof(client->login), "%s", login);
+    int result = !client ? RESULT_INVALID_HANDLE : (sock == NO_SOCKET) ? RESULT_ERROR : RESULT_OK;
+    if (result == RESULT_OK) {
+        client->sock = sock;
+        client->in_len = 0;
         client->open = 1;
+    } else {
+        if (client) set_error(client, "Нет соединения с сервером");
+        if (sock != NO_SOCKET) close_socket(sock);
     }
     UNLOCK();
-    return client ? RESULT_OK : RESULT_INVALID_HANDLE;
+    return result;
 }
 
 EXPORT int CALL fenlevel_Close(int h)
 {
     LOCK();
     client_t *client = get_client(h);
-    if (client) client->open = 0;
+    if (client && client->open) {
+        close_socket(client->sock);
+        client->open = 0;
+    }
     UNLOCK();
     return client ? RESULT_OK : RESULT_INVALID_HANDLE;
 }
@@ -567,17 +602,23 @@ EXPORT int CALL fenlevel_GetLastError(int h, char *buffer, int size)
     return client ? RESULT_OK : RESULT_INVALID_HANDLE;
 }
 
+/* Одно событие (строка XML) из принятого от сервера, без ожидания */
 EXPORT int CALL fenlevel_ReadEvent(int h, char *buffer, int size)
 {
     LOCK();
     client_t *client = get_client(h);
-    int result = !client ? RESULT_INVALID_HANDLE : client->events ? RESULT_OK : RESULT_QUEUE_EMPTY;
-    if (result == RESULT_OK) {
-        text_t *item = client->events;
-        client->events = item->next;
-        snprintf(buffer, (size_t)size, "%s", item->value);
-        free(item->value);
-        free(item);
+    int result = client ? RESULT_QUEUE_EMPTY : RESULT_INVALID_HANDLE;
+    if (client && client->open) {
+        int count = (int)recv(client->sock, client->in + client->in_len, (int)sizeof(client->in) - client->in_len, 0);
+        if (count > 0) client->in_len += count;
+        char *end = memchr(client->in, '\n', (size_t)client->in_len);
+        if (end) {
+            int len = (int)(end - client->in);
+            snprintf(buffer, (size_t)size, "%.*s", len, client->in);
+            client->in_len -= len + 1;
+            memmove(client->in, end + 1, (size_t)client->in_len);
+            result = RESULT_OK;
+        }
     }
     UNLOCK();
     return result;

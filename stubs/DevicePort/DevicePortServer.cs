@@ -1,7 +1,9 @@
 // Stand-in for the monitoring server's device port; not the server itself.
 // Each TCP connection is answered by the project's own MsrvAsync in server mode (IsServer, Listen):
 // it acks auth, sync, config and test requests; record requests are printed and acked; SendCommand
-// sends a command request on every open connection.
+// sends a command request on every open connection. On the client port it stands for the server's
+// client side: each controller tamper event goes to every connected client library (stubs/ClientLib)
+// as one line of event XML, the form InteractionDraviLor reads.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -10,17 +12,25 @@ using System.Text;
 using System.Threading;
 
 using SharpLib;
+using SharpLib.Hardware;
 
 namespace DevicePort
 {
     public class DevicePortServer
     {
         private TcpListener _listener;
+        private TcpListener _listenerCli;
         private readonly List<MsrvAsync> _links = new List<MsrvAsync>();
+        private readonly List<Socket> _clients = new List<Socket>();
 
         public int Port
         {
             get { return ((IPEndPoint)_listener.LocalEndpoint).Port; }
+        }
+
+        public int PortCli
+        {
+            get { return ((IPEndPoint)_listenerCli.LocalEndpoint).Port; }
         }
 
         /// <summary>
@@ -29,21 +39,22 @@ namespace DevicePort
         public event Action<string> Line;
 
         /// <summary>
-        /// port = 0: свободный порт, см. Port.
+        /// Порт приборов и порт клиентов; 0 - свободный порт, см. Port и PortCli.
         /// </summary>
-        public void Start(int port)
+        public void Start(int port, int portCli)
         {
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Start();
-
-            Thread thread = new Thread(AcceptLoop);
-            thread.IsBackground = true;
-            thread.Start();
+            _listener = Listen(port, Serve);
+            _listenerCli = Listen(portCli, sock =>
+            {
+                lock (_clients) _clients.Add(sock);
+                Print("Клиент: соединение открыто");
+            });
         }
 
         public void Stop()
         {
             _listener.Stop();
+            _listenerCli.Stop();
         }
 
         /// <summary>
@@ -66,21 +77,62 @@ namespace DevicePort
             if (handler != null) handler(text);
         }
 
-        private void AcceptLoop()
+        private static TcpListener Listen(int port, Action<Socket> serve)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+
+            Thread thread = new Thread(() => AcceptLoop(listener, serve));
+            thread.IsBackground = true;
+            thread.Start();
+            return listener;
+        }
+
+        private static void AcceptLoop(TcpListener listener, Action<Socket> serve)
         {
             try
             {
                 for (; ; )
                 {
-                    Socket sock = _listener.AcceptSocket();
-                    Thread thread = new Thread(() => Serve(sock));
+                    Socket sock = listener.AcceptSocket();
+                    Thread thread = new Thread(() => serve(sock));
                     thread.IsBackground = true;
                     thread.Start();
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {
-                // Stop
+                // Stop, также до первого AcceptSocket
+            }
+        }
+
+        /// <summary>
+        /// Событие клиента по событию прибора: тип и подтип, которые читает программа
+        /// (ClientSeqControl.OnEventDraviLorSimple); другие события клиентам не передаются.
+        /// </summary>
+        private void HandOn(MsrvEventTyp code)
+        {
+            MsrvEventSec sub;
+            if (code == MsrvEventTyp.GENERAL_TAMPER_FAULT) sub = MsrvEventSec.TAMPER_ALARM;
+            else if (code == MsrvEventTyp.GENERAL_TAMPER_NORM) sub = MsrvEventSec.TAMPER_NORM;
+            else return;
+
+            byte[] line = Encoding.ASCII.GetBytes(string.Format(
+                "<eventlist><event><var name=\"Type\">{0}</var><var name=\"SubType\">{1}</var></event></eventlist>\n",
+                (int)MsrvEventTyp.SEC_GUARD, (int)sub));
+            lock (_clients)
+            {
+                foreach (Socket sock in _clients.ToArray())
+                {
+                    try
+                    {
+                        sock.Send(line);
+                    }
+                    catch (SocketException)
+                    {
+                        _clients.Remove(sock);
+                    }
+                }
             }
         }
 
@@ -140,6 +192,7 @@ namespace DevicePort
                 Print(string.Format("Событие: прибор {0}, раздел {1}, код {2} ({3}), данные {4}",
                     evt.StiId, evt.StiRazdel, evt.Event.Code, (MsrvEventTyp)evt.Event.Code,
                     evt.Event.Len > 0 ? evt.Event.Data[0].ToString() : "-"));
+                HandOn((MsrvEventTyp)evt.Event.Code);
             }
             msrv.SendRecordAck(null);
         }

@@ -4,15 +4,18 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
+using DevicePort;
 using DraviLor.Communication;
 using DraviLor.Models;
 using SharpLib;
+using SharpLib.Hardware;
 using Xunit;
 
 namespace SymeRel.Tests
 {
     /// <summary>
-    /// Клиенты сервера через InteractionDraviLor и заглушку клиентской библиотеки (stubs/ClientLib).
+    /// Клиенты сервера через InteractionDraviLor и заглушку клиентской библиотеки (stubs/ClientLib),
+    /// подключенную к порту клиентов заглушки сервера (stubs/DevicePort).
     /// </summary>
     public class ClientLibTests
     {
@@ -41,16 +44,22 @@ namespace SymeRel.Tests
             return BitConverter.ToUInt32(answer, 0);
         }
 
+        private static DevicePortServer StartServer()
+        {
+            DevicePortServer server = new DevicePortServer();
+            server.Start(0, 0);
+            return server;
+        }
+
         [Fact]
         public void ClientStoresUserGroupDeviceObjectAndLinks()
         {
+            DevicePortServer server = StartServer();
             InteractionDraviLor fenlevel = Load();
-            List<EventObj> events = new List<EventObj>();
-            fenlevel.EventDraviLorSimple += (client, list) => { lock (events) events.AddRange(list); };
 
             string error = "";
             int cli = fenlevel.CreateConnectionCli(ref error);
-            Assert.True(fenlevel.Authorization(cli, "localhost", 5000, "admin", "admin", ref error), error);
+            Assert.True(fenlevel.Authorization(cli, "localhost", server.PortCli, "admin", "admin", ref error), error);
 
             uint user = fenlevel.AddUsers(cli, "<userlist><user><var name=\"ID\">0</var><var name=\"Role\">1</var>" +
                 "<var name=\"Name\">Клиент " + cli + "</var></user></userlist>", ref error);
@@ -83,8 +92,35 @@ namespace SymeRel.Tests
             Assert.True(fenlevel.FenlevelIoCtrl(cli, (int)FenlevelOperation.GetDeviceByNumber, BitConverter.GetBytes(10000), ref answer, ref error), error);
             Assert.Contains("Тест устройство", fenlevel.CreateXml(answer, ref error).OuterXml);
 
-            Assert.True(Poll.Until(() => { lock (events) return events.Any(e => e.ObjectID == obj); }, 5000));
             Assert.True(fenlevel.CloseConnectionCli(cli, ref error), error);
+            server.Stop();
+        }
+
+        /// <summary>
+        /// Автотест: тампер прибора стенда приходит клиенту как событие охраны (ClientSeqControl).
+        /// </summary>
+        [Fact]
+        public void ControllerTamperReachesClientAsGuardEvent()
+        {
+            DevicePortServer server = StartServer();
+            InteractionDraviLor fenlevel = Load();
+            List<EventObj> events = new List<EventObj>();
+            fenlevel.EventDraviLorSimple += (client, list) => { lock (events) events.AddRange(list); };
+            string error = "";
+            int cli = fenlevel.CreateConnectionCli(ref error);
+            Assert.True(fenlevel.Authorization(cli, "localhost", server.PortCli, "admin", "admin", ref error), error);
+
+            CPluginSocket plugin = ControllerTests.CreatePlugin(server.Port, new Log());
+            plugin.Start();
+            Assert.True(Poll.Until(() => plugin.IsConnect, 10000, plugin));
+            plugin.SendEvent(1, 0, MsrvEventTyp.GENERAL_TAMPER_FAULT, 0);
+
+            Assert.True(Poll.Until(() => { lock (events) return events.Count > 0; }, 10000, plugin));
+            EventObj evt = events.Single();
+            Assert.Equal((int)MsrvEventTyp.SEC_GUARD, evt.Type);
+            Assert.Equal((int)MsrvEventSec.TAMPER_ALARM, evt.SubType);
+            fenlevel.CloseConnectionCli(cli, ref error);
+            server.Stop();
         }
 
         [Fact]
@@ -101,21 +137,25 @@ namespace SymeRel.Tests
         [Fact]
         public void UnauthorizedAndRepeatedAuthorizationAreRefused()
         {
+            DevicePortServer server = StartServer();
             InteractionDraviLor fenlevel = Load();
             string error = "";
             int cli = fenlevel.CreateConnectionCli(ref error);
             byte[] answer = null;
 
+            // Где никто не слушает, клиент не авторизуется
+            Assert.False(fenlevel.Authorization(cli, "localhost", Poll.FreePort(), "admin", "admin", ref error));
             Assert.False(fenlevel.FenlevelIoCtrl(cli, (int)FenlevelOperation.GetUsers, new byte[0], ref answer, ref error));
             Assert.Equal("Ошибка работы с ПЦН, клиент не авторизован", error);
 
-            Assert.True(fenlevel.Authorization(cli, "localhost", 5000, "admin", "admin", ref error), error);
-            Assert.False(fenlevel.Authorization(cli, "localhost", 5000, "admin", "admin", ref error));
+            Assert.True(fenlevel.Authorization(cli, "localhost", server.PortCli, "admin", "admin", ref error), error);
+            Assert.False(fenlevel.Authorization(cli, "localhost", server.PortCli, "admin", "admin", ref error));
             Assert.Equal("Повторная авторизация, уже авторизован", error);
 
             Assert.False(fenlevel.FenlevelIoCtrl(cli, (int)FenlevelOperation.GetGroupByNumber, BitConverter.GetBytes(77), ref answer, ref error));
             Assert.Equal("Группа не найдена по номеру", error);
             fenlevel.CloseConnectionCli(cli, ref error);
+            server.Stop();
         }
     }
 }

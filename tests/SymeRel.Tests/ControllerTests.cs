@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 
 using DevicePort;
@@ -14,7 +12,7 @@ namespace SymeRel.Tests
     public class ControllerTests
     {
         // Как BenchControl.CreateListPlugins.
-        private static CPluginSocket CreatePlugin(int port, Log log)
+        public static CPluginSocket CreatePlugin(int port, Log log)
         {
             CPluginSocket plugin = new CPluginSocket();
 
@@ -40,7 +38,7 @@ namespace SymeRel.Tests
             Log server = new Log();
             DevicePortServer port = new DevicePortServer();
             port.Line += server.Add;
-            port.Start(0);
+            port.Start(0, 0);
 
             Log log = new Log();
             CPluginSocket plugin = CreatePlugin(port.Port, log);
@@ -84,13 +82,8 @@ namespace SymeRel.Tests
         [Fact]
         public void PluginWithNothingListeningSchedulesNextTry()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-
             Log log = new Log();
-            CPluginSocket plugin = CreatePlugin(port, log);
+            CPluginSocket plugin = CreatePlugin(Poll.FreePort(), log);
             plugin.Start();
 
             Assert.True(Poll.Until(() => log.Has("Следующая попытка через 25 сек") && plugin.TimerTest.IsRun, 10000, plugin));

@@ -35,7 +35,7 @@ namespace SymeRel.Tests
             Log server = new Log();
             DevicePortServer port = new DevicePortServer();
             port.Line += server.Add;
-            port.Start(0);
+            port.Start(0, 0);
 
             SocketClient channel = new SocketClient();
             ProtoMsrv msrv = CreateMsrv(channel, port.Port, 5000);
