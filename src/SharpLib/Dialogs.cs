@@ -14,7 +14,6 @@ namespace SharpLib
             switch (typ)
             {
                 case DialogFileTyp.Backup: return "Резервные копии (*.backup)|*.backup|Все файлы (*.*)|*.*";
-                case DialogFileTyp.Exe: return "Программы (*.exe)|*.exe";
                 default: return "Все файлы (*.*)|*.*";
             }
         }

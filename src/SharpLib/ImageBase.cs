@@ -3,7 +3,7 @@ using System.IO;
 namespace SharpLib
 {
     /// <summary>
-    /// Изображение: байты файла из ресурсов программы (isResource) или с диска.
+    /// Изображение: байты файла из ресурсов программы.
     /// </summary>
     public class ImageBase
     {
@@ -16,12 +16,6 @@ namespace SharpLib
 
         public ImageBase(string path, bool isResource)
         {
-            if (!isResource)
-            {
-                _data = File.ReadAllBytes(path);
-                return;
-            }
-
             using (Stream stream = ResourcesWpf.Open(path))
             using (MemoryStream memory = new MemoryStream())
             {

@@ -92,20 +92,18 @@ namespace SharpLib
         #region Methods
 
         /// <summary>
-        /// false - сокет не открыт или передача не удалась (причина в LastError).
+        /// Ошибка передачи (сокет не открыт) - в LastError.
         /// </summary>
-        public bool Send(byte[] buffer)
+        public void Send(byte[] buffer)
         {
             try
             {
                 _winSocket.Send(buffer);
-                return true;
             }
             catch (Exception ex)
             {
                 LastError = ex.Message;
                 TraceWarn("Ошибка передачи: " + ex.Message);
-                return false;
             }
         }
 

@@ -80,8 +80,6 @@ typedef struct client {
     int used;
     int open;
     void *param;
-    int typ;
-    char login[64];
     uint32_t next_id;
     record_t *records[KIND_COUNT];
     uint32_t *links;            /* пары: id пользователя, id объекта */
@@ -309,7 +307,6 @@ static int io_ctrl(client_t *client, int code, const unsigned char *in, int in_s
 
     switch (code) {
     case OP_SET_TYP_CLIENT:
-        client->typ = (in_size > 0) ? in[0] : 0;
         return RESULT_OK;
 
     case OP_GET_USERS:

@@ -12,11 +12,6 @@ EXPORT void *LoadLibraryEx(const char *name, void *file, unsigned int flags)
     return dlopen(name, RTLD_NOW);
 }
 
-EXPORT void *LoadLibraryExA(const char *name, void *file, unsigned int flags)
-{
-    return dlopen(name, RTLD_NOW);
-}
-
 EXPORT void *GetProcAddress(void *module, const char *name)
 {
     return dlsym(module, name);

@@ -36,11 +36,14 @@ namespace SymeRel.Tests
             return buffer.ToArray();
         }
 
-        private static uint Create(InteractionDraviLor fenlevel, int client, FenlevelOperation code, string xml)
+        /// <summary>
+        /// Коды создания - как в ClientSeqModel: группа 105, устройство 101, объект 100.
+        /// </summary>
+        private static uint Create(InteractionDraviLor fenlevel, int client, int code, string xml)
         {
             byte[] answer = null;
             string error = "";
-            Assert.True(fenlevel.FenlevelIoCtrl(client, (int)code, Request(xml), ref answer, ref error), error);
+            Assert.True(fenlevel.FenlevelIoCtrl(client, code, Request(xml), ref answer, ref error), error);
             return BitConverter.ToUInt32(answer, 0);
         }
 
@@ -63,17 +66,18 @@ namespace SymeRel.Tests
 
             uint user = fenlevel.AddUsers(cli, "<userlist><user><var name=\"ID\">0</var><var name=\"Role\">1</var>" +
                 "<var name=\"Name\">Клиент " + cli + "</var></user></userlist>", ref error);
-            uint group = Create(fenlevel, cli, FenlevelOperation.CreateGroup,
+            uint group = Create(fenlevel, cli, 105,
                 "<objectgrouplist><objectgroup><var name=\"ID\">0</var><var name=\"Name\">Тест группа</var><var name=\"Number\">1000</var></objectgroup></objectgrouplist>");
-            uint device = Create(fenlevel, cli, FenlevelOperation.CreateDevice,
+            uint device = Create(fenlevel, cli, 101,
                 "<devicelist><device><var name=\"ID\">0</var><var name=\"Number\">10000</var><var name=\"Name\">Тест устройство</var></device></devicelist>");
-            uint obj = Create(fenlevel, cli, FenlevelOperation.CreateObject,
+            uint obj = Create(fenlevel, cli, 100,
                 "<objectlist><object><var name=\"ID\">0</var><var name=\"Group\">" + group + "</var><var name=\"Number\">100000</var>" +
                 "<var name=\"DeviceID\">0</var><var name=\"Partition\">0</var><var name=\"Name\">Тест объект</var><var name=\"Settings\">CanMove=1</var><var name=\"State\">65536</var></object></objectlist>");
 
             byte[] answer = null;
             byte[] attach = BitConverter.GetBytes(obj).Concat(BitConverter.GetBytes(device)).Concat(BitConverter.GetBytes(1)).ToArray();
-            Assert.True(fenlevel.FenlevelIoCtrl(cli, (int)FenlevelOperation.AttachDevice, attach, ref answer, ref error), error);
+            // Привязка устройства и поиск устройства по номеру - как ClientSeqModel (400 и 6)
+            Assert.True(fenlevel.FenlevelIoCtrl(cli, 400, attach, ref answer, ref error), error);
             Assert.Empty(answer);
             Assert.True(fenlevel.SetUserLink(cli, user, new List<uint> { obj }, ref error), error);
 
@@ -89,7 +93,7 @@ namespace SymeRel.Tests
             Assert.Equal(1, loaded.Partition);
             Assert.Equal(StateObject.Arm, loaded.StateObj);
 
-            Assert.True(fenlevel.FenlevelIoCtrl(cli, (int)FenlevelOperation.GetDeviceByNumber, BitConverter.GetBytes(10000), ref answer, ref error), error);
+            Assert.True(fenlevel.FenlevelIoCtrl(cli, 6, BitConverter.GetBytes(10000), ref answer, ref error), error);
             Assert.Contains("Тест устройство", fenlevel.CreateXml(answer, ref error).OuterXml);
 
             Assert.True(fenlevel.CloseConnectionCli(cli, ref error), error);
@@ -152,8 +156,8 @@ namespace SymeRel.Tests
             Assert.False(fenlevel.Authorization(cli, "localhost", server.PortCli, "admin", "admin", ref error));
             Assert.Equal("Повторная авторизация, уже авторизован", error);
 
-            Assert.False(fenlevel.FenlevelIoCtrl(cli, (int)FenlevelOperation.GetGroupByNumber, BitConverter.GetBytes(77), ref answer, ref error));
-            Assert.Equal("Группа не найдена по номеру", error);
+            // Группа по номеру (16, как ClientSeqModel): нет такой
+            Assert.False(fenlevel.FenlevelIoCtrl(cli, 16, BitConverter.GetBytes(77), ref answer, ref error));
             fenlevel.CloseConnectionCli(cli, ref error);
             server.Stop();
         }

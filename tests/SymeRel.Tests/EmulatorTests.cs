@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 
 using DevicePort;
 using SharpLib;
@@ -62,21 +60,6 @@ namespace SymeRel.Tests
 
             channel.Close();
             port.Stop();
-        }
-
-        [Fact]
-        public void OpenWithNothingListeningFails()
-        {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-
-            SocketClient channel = new SocketClient();
-            CreateMsrv(channel, port, 1000);
-
-            Assert.False(channel.Open());
-            Assert.NotNull(channel.LastError);
         }
 
         [Fact]

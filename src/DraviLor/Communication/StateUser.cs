@@ -5,7 +5,6 @@ namespace DraviLor.Communication
     /// </summary>
     public enum StateUser : byte
     {
-        Administrator = 0,
         Operator = 1,
         Viewer = 2
     }
