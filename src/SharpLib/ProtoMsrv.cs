@@ -70,7 +70,7 @@ namespace SharpLib
         }
 
         /// <summary>
-        /// Один шаг установки: подтверждение переводит MsrvAsync на следующий шаг.
+        /// Один шаг установки: подтверждение завершает шаг, следующий запрос не передается.
         /// </summary>
         private bool Step(MsrvAsyncTask step, Action send)
         {
