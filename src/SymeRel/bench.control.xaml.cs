@@ -104,6 +104,8 @@ namespace SymeRel
         /// </summary>
         private void CreateListPlugins()
         {            
+            // Имя сервера разрешается один раз на весь список.
+            string serverIp = DataProvider.ServerAddr.ToIpEx().ToString();
             var list =
                 from dev in _dbProvider.Devices.Items
                 where dev.Serial >= _testNumber
@@ -120,7 +122,7 @@ namespace SymeRel
                 plugin.Config.Pass      = value.Pass;
                 plugin.Config.Serial    = (uint)value.Serial;
                 plugin.Config.Enable = false;
-                plugin.Config.DestIp[0].Text = DataProvider.ServerAddr.ToIpEx().ToString();
+                plugin.Config.DestIp[0].Text = serverIp;
                 plugin.Config.DestPort  = (ushort)DataProvider.ServerPort;
                 plugin.Config.TestPeriod = 25;
                 plugin.ModTraceListener += OnModTraceListener;
@@ -244,6 +246,7 @@ namespace SymeRel
             {
                 _itemsAutoTest = new ObservableCollection<BenchItem>();
 
+                string serverIp       = DataProvider.ServerAddr.ToIpEx().ToString();
                 uint startUserSerial  = SharpLib.Program.Config.StartNumberOfGroups;
                 uint startDevSerial   = SharpLib.Program.Config.StartNumberOfDevices;
                 int startObjectNumber = (int)SharpLib.Program.Config.StartNumberOfObjects;
@@ -276,7 +279,7 @@ namespace SymeRel
                                 plugin.Config.Pass = "11111";
                                 plugin.Config.Serial = (uint)devSerial;
                                 plugin.Config.Enable = false;
-                                plugin.Config.DestIp[0].Text = DataProvider.ServerAddr.ToIpEx().ToString();
+                                plugin.Config.DestIp[0].Text = serverIp;
                                 plugin.Config.DestPort = (ushort)DataProvider.ServerPort;
                                 plugin.Config.TestPeriod = 25;
                                 plugin.ModTraceListener += OnModTraceListener;
