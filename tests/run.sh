@@ -10,6 +10,12 @@ if ! command -v pg_lsclusters >/dev/null 2>&1; then
 fi
 read -r PG_VER PG_CLUSTER PG_PORT PG_STATUS _ < <(pg_lsclusters -h | head -n 1)
 if [ "$PG_STATUS" != "online" ]; then
+    # a socket lock left by a killed server stops the start when its PID now names another
+    # process; stale when that PID is no running postgres (pg_ctlcluster's rule for its pid file)
+    PG_LOCK="/var/run/postgresql/.s.PGSQL.$PG_PORT.lock"
+    if [ -f "$PG_LOCK" ] && ! grep -qsw postgres "/proc/$(head -n 1 "$PG_LOCK")/cmdline"; then
+        rm -f "$PG_LOCK"
+    fi
     pg_ctlcluster "$PG_VER" "$PG_CLUSTER" start
 fi
 psql_postgres() { runuser -u postgres -- psql -p "$PG_PORT" -v ON_ERROR_STOP=1 -tAc "$1"; }
