@@ -76,7 +76,7 @@ namespace SymeRel
                     // Delete runs on every selected item, and only after the user confirms; Run
                     // and Stop ask for no confirmation.
                     if (SharpLib.WindowMessageBox.ShowQuestion("Удалить?"))
-                        foreach (ClientSeqModel item in _listView.SelectedItems) _owner.Delete(item);
+                        foreach (ClientSeqModel item in new System.Collections.ArrayList(_listView.SelectedItems)) _owner.Delete(item);
                     break;
 
                 //запустить
