@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 
 using DevicePort;
@@ -84,6 +86,9 @@ namespace SymeRel.Tests
             Dictionary<uint, UserPCN> users = fenlevel.GetUsers(cli, ref error);
             Assert.Equal("Клиент " + cli, users[user].Name);
             Assert.Equal(new List<uint> { obj }, users[user].ListID);
+            // Копия пользователя - со своими списками
+            users[user].CloneUser().ListID.Clear();
+            Assert.Equal(new List<uint> { obj }, users[user].ListID);
 
             Dictionary<uint, Group> groups = fenlevel.LoadGroups(cli, ref error);
             Assert.Equal("Тест группа", groups[group].Name);
@@ -125,6 +130,30 @@ namespace SymeRel.Tests
             Assert.Equal((int)MsrvEventSec.TAMPER_ALARM, evt.SubType);
             fenlevel.CloseConnectionCli(cli, ref error);
             server.Stop();
+        }
+
+        /// <summary>
+        /// Пустая строка от сервера перед событием не уносит событие этого опроса.
+        /// </summary>
+        [Fact]
+        public void EmptyLineBeforeEventLosesNoEvent()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            InteractionDraviLor fenlevel = Load();
+            List<EventObj> events = new List<EventObj>();
+            fenlevel.EventDraviLorSimple += (client, list) => { lock (events) events.AddRange(list); };
+            string error = "";
+            int cli = fenlevel.CreateConnectionCli(ref error);
+            Assert.True(fenlevel.Authorization(cli, "localhost", ((IPEndPoint)listener.LocalEndpoint).Port, "admin", "admin", ref error), error);
+
+            using (Socket server = listener.AcceptSocket())
+            {
+                server.Send(Encoding.ASCII.GetBytes("\n<eventlist><event><var name=\"Type\">1</var></event></eventlist>\n"));
+                Assert.True(Poll.Until(() => { lock (events) return events.Count > 0; }, 3000));
+            }
+            fenlevel.CloseConnectionCli(cli, ref error);
+            listener.Stop();
         }
 
         [Fact]

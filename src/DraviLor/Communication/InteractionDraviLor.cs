@@ -148,9 +148,11 @@ namespace DraviLor.Communication
                 if (dll_Create(pIntegerParam, out hClient) != ClientLibResult.Ok)
                 {
                     resultStr = "Ошибка загрузки модуля связи с ПЦН при инициализации клиента. Установление соединение завершено с ошибкой.";
+                    Marshal.FreeCoTaskMem(pIntegerParam);
+                    return -1;
                 } 
-                // The handle is written even when creation failed, and the method still returns
-                // hClient rather than -1 in that case; only an exception yields -1.
+                // A failed creation frees the block and yields -1, as an exception does. The block
+                // of a created client stays for the life of its handle, which may be opened again.
                 Marshal.StructureToPtr(hClient, pIntegerParam, false);
             }
             catch (Exception e)
@@ -418,17 +420,16 @@ namespace DraviLor.Communication
         private string FenlevelReadEvent(int hClient)
         {
             // Reading is skipped until the library has been loaded, because the timer callback may
-            // fire before the delegates are set.
-            if (dll_ReadEvent == null) return "";
+            // fire before the delegates are set. null means no event was read.
+            if (dll_ReadEvent == null) return null;
 
             byte[] buffer = new byte[10000];
             ClientLibResult result = dll_ReadEvent(hClient, buffer, buffer.Length);
 
             if (result != ClientLibResult.Ok)
             {
-                // Non-Ok results come back as the enum name, so the caller's "QueueEmpty" check
-                // relies on this member's name.
-                return result.ToString();
+                // QueueEmpty or an error such as an invalid handle: no event.
+                return null;
                 
             }
             int i;
@@ -442,19 +443,17 @@ namespace DraviLor.Communication
             }
             else
             {
-                // An Ok read with an empty string also yields the enum name "Ok", which the caller
-                // records as an event.
-                return result.ToString();
+                // An Ok read with an empty string is no event either.
+                return null;
             }
         }
         // Получить все события
         private void FenlevelReadAllEvents(int hClient, List<string> listEvent)
         {
-            // One event is read per call and the method recurses until the library reports
-            // "QueueEmpty"; any other non-Ok result text is added to the list as if it were an
-            // event and the reading goes on.
+            // One event is read per call and the method recurses while events come; an empty
+            // queue, an error or an empty read ends this pass for the client.
             string xmlEvent = FenlevelReadEvent(hClient);
-            if (xmlEvent != "QueueEmpty")
+            if (xmlEvent != null)
             {
                 listEvent.Add(xmlEvent);
                 FenlevelReadAllEvents(hClient, listEvent);
@@ -621,9 +620,8 @@ namespace DraviLor.Communication
             }
             catch (Exception e)
             {
-                // An exception is reported in resultStr but the groups loaded so far are still
-                // returned, unlike the other error paths that return null.
                 resultStr = "Exception. Ошибка при запросе списка групп." + e.Message;
+                return null;
             }
            return dictionarys;
         }
@@ -688,8 +686,8 @@ namespace DraviLor.Communication
             }
             catch (Exception e)
             {
-                // As with groups, an exception returns the objects loaded so far instead of null.
                 resultStr = "Exception. Ошибка при запросе объектов." + e.Message;
+                return null;
             }
             return dictionarys;
         }
@@ -936,12 +934,9 @@ namespace DraviLor.Communication
             Code = code;
             Message = message;
         }
-        /// <summary>
-        /// Message is set here but Code is not, so this constructor leaves Code at its default
-        /// value.
-        /// </summary>
         public ModuleError(ModuleErrorCode code)
         {
+            Code = code;
             switch (code)
             {
                 case ModuleErrorCode.None:

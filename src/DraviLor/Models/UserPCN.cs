@@ -231,8 +231,8 @@ namespace DraviLor.Models
         /// <returns></returns>
         public UserPCN CloneUser()
         {
-            // ClientFilterList and ListID are assigned by reference, so the clone shares these
-            // lists with the source and a change to one list shows in both.
+            // ClientFilterList and ListID are copied, so a change to the clone's lists leaves the
+            // source's lists as they were.
             var newUser = new UserPCN() 
             {
                 ClientFilter = this.ClientFilter,
@@ -249,9 +249,9 @@ namespace DraviLor.Models
                 Role = this.Role,
                 Settings = this.Settings,
                 StructVer = this.StructVer,
-                ClientFilterList = this.ClientFilterList,
+                ClientFilterList = new List<string>(this.ClientFilterList),
                 FIO = this.FIO,
-                ListID = this.ListID
+                ListID = new List<uint>(this.ListID)
             };
             return newUser;
         }
@@ -326,9 +326,9 @@ namespace DraviLor.Models
             this.Role = user.Role;
             this.Settings = user.Settings;
             this.StructVer = user.StructVer;
-            // The list is shared with the source user, not copied. ID, Name, Password, FIO and
+            // The list is copied, not shared with the source user. ID, Name, Password, FIO and
             // ListID are not taken over, so the account keeps its own identity and credentials.
-            this.ClientFilterList = user.ClientFilterList;
+            this.ClientFilterList = new List<string>(user.ClientFilterList);
         }
     }
 }
