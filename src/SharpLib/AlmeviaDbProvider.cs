@@ -461,7 +461,7 @@ namespace SharpLib
         /// <summary>
         /// This repairs object settings stored as key=value lines. Text that is CRLF-separated
         /// keeps the first occurrence of each key and drops repeats. Text that uses bare LF is
-        /// rewritten with CRLF, and lines with more than one '=' are dropped. The result always
+        /// rewritten with CRLF, and LF lines with more than one '=' are dropped. The result always
         /// ends with a trailing CRLF.
         /// </summary>
         public bool ExecuteCommandCheckObj(ref string strResult)
@@ -482,36 +482,26 @@ namespace SharpLib
                         string[] split = ExtensionString.SplitEx(splits[i], "=");
                         if (split.Length >= 1)
                         {
-                            // A line containing two or more '=' is taken as several LF-separated
-                            // lines joined together. For example, "a=1\nb=2" splits on '=' into
-                            // three parts. Only a bad first line is re-split, and the loop stops
-                            // at that point.
-                            if (split.Length > 2)
+                            // A line containing two or more '=' and a LF is taken as several
+                            // LF-separated lines joined together. For example, "a=1\nb=2" splits
+                            // on '=' into three parts. Such a line is re-split and the loop goes
+                            // on; a line whose value holds '=' with no LF is kept as it is.
+                            if (split.Length > 2 && splits[i].Contains("\n"))
                             {
-                                if (i == 0)
+                                string[] lines = ExtensionString.SplitEx(splits[i], "\n");
+                                for (int j = 0; j < lines.Length; j++)
                                 {
-                                    // This overwrites splits. The loop breaks right after, so the
-                                    // rest of the CRLF lines are never copied to strResult2. That
-                                    // later text is lost when the value is saved.
-                                    splits = ExtensionString.SplitEx(splits[i], "\n");
-                                    if (splits.Length > 1)
+                                    split = ExtensionString.SplitEx(lines[j], "=");
+                                    if (split.Length != 0)
                                     {
-                                        for (int j = 0; j < splits.Length; j++)
+                                        if (split.Length <= 2)
                                         {
-                                            split = ExtensionString.SplitEx(splits[j], "=");
-                                            if (split.Length != 0)
-                                            {
-                                                if (split.Length <= 2)
-                                                {
-                                                    strResult2 = strResult2 + splits[j] + "\r\n";
-                                                }
-                                            }
+                                            strResult2 = strResult2 + lines[j] + "\r\n";
                                         }
                                     }
                                 }
                                 counterCorrectSplit++;
                                 update = true;
-                                break;
                             }
                             else if (lstSplitUsedKey.Contains(split[0]))
                             {

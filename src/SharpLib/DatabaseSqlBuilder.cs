@@ -201,10 +201,11 @@ namespace SharpLib
 
         case DatabaseSqlDataTyp.Varсhar:
         case DatabaseSqlDataTyp.Text:
-          // Single quotes are doubled so the value cannot close the surrounding literal. A NUL
-          // char becomes a backslash followed by '0'.
-          text = ((string)value).Replace("'", "''").Replace(@"\", @"\\").Replace("\0", "\\0");
-          text = "'" + text + "'";
+          // Single quotes are doubled so the value cannot close the surrounding literal. The E
+          // prefix reads the doubled backslashes back as one, and a NUL char becomes a backslash
+          // followed by '0'.
+          text = ((string)value).Replace("'", "''").Replace(@"\", @"\\").Replace("\0", @"\\0");
+          text = "E'" + text + "'";
           break;
 
         case DatabaseSqlDataTyp.Smallint:
@@ -226,19 +227,19 @@ namespace SharpLib
 
         case DatabaseSqlDataTyp.Date:
           var date = (DateTime)value;
-          text = date.ToString("yyyy-MM-dd");
+          text = date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
           text = "'" + text + "'";
           break;
 
         case DatabaseSqlDataTyp.Time:
           var time = (DateTime)value;
-          text = time.ToString("HH:mm:ss");
+          text = time.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
           text = "'" + text + "'";
           break;
 
         case DatabaseSqlDataTyp.Timestamp:
           // Written to whole seconds in 24-hour form. Fractions of a second are dropped.
-          text = ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
+          text = ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
           text = "'" + text + "'";
           break;
 

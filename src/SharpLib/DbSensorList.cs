@@ -8,7 +8,7 @@ namespace SharpLib
     {
         public const string TABLE_NAME = "sensor";
 
-        private DatabasePostgre _database;
+        internal DatabasePostgre _database;
         private int _id;
         private int _objectId;
         private int _number;
@@ -253,6 +253,7 @@ namespace SharpLib
         public DbSensorItem Insert(int objectId, int number, DbSensorItemTyp typ, string name)
         {
             DbSensorItem item = new DbSensorItem(objectId, number, typ, name);
+            item._database = _database;
             string sql = item.GetBuilder().GetInsertText("sensor_id");
             object obj = _database.ExecuteScalar(sql);
             if (obj != null)

@@ -19,7 +19,7 @@ public class DbObjectItem
    public const string TABLE_NAME = "object";
    public const string PRIMARY_KEY = "object_id";
 
-   private DatabasePostgre _database;
+   internal DatabasePostgre _database;
    private int _id;
    private int _groupId;
    private int _number;
@@ -235,8 +235,8 @@ public DbObjectItem(int groupid, int number, string name, string desc)
    _data = new byte[0];
 }
 /// <summary>
-/// Builds an item from a query row; only this constructor keeps the database reference, so Save
-/// works only on items loaded from the database.
+/// Builds an item from a query row and keeps the database reference that Save uses; Insert sets
+/// it for the items it creates.
 /// </summary>
 public DbObjectItem(DatabasePostgre database, DataRow row)
 {
@@ -285,6 +285,7 @@ public int CompareTo(DbObjectItem x, string field)
       case "ExtNumber": { return ExtNumber.CompareTo(x.ExtNumber); }
       case "DeviceId": { return DeviceId.CompareTo(x.DeviceId); }
       case "Razdel": { return Razdel.CompareTo(x.Razdel); }
+      case "Typ": { return Typ.CompareTo(x.Typ); }
       case "State": { return State.CompareTo(x.State); }
       case "StateMask": { return StateMask.CompareTo(x.StateMask); }
       case "Flags": { return Flags.CompareTo(x.Flags); }
@@ -390,6 +391,7 @@ public class DbObjectList
    public DbObjectItem Insert(int groupId, int number, string name, string desc)
    {
       DbObjectItem item = new DbObjectItem(groupId, number, name, desc);
+      item._database = _database;
       string q = item.GetBuilder().GetInsertText(DbObjectItem.PRIMARY_KEY);
       object obj = _database.ExecuteScalar(q);
       if (obj != null)

@@ -45,9 +45,15 @@ namespace SymeRel.Tests
                 item.Settings.Value = ObjectsControl.OBJECT_SETTINGS_DEFAULT;
                 Assert.True(db.Objects.Update(item));
             }
+            // Объект, созданный Insert, сохраняется сам; значение с '=' и ключ последней строки без перевода строки
+            DbObjectItem first = db.Objects.Items.First(x => x.Number == TEST_SERIAL);
+            first.Settings.Value = "A=1\r\nInit=AT=1\r\nSubLabel=1\r\nSubPath=";
+            Assert.True(first.Save());
             foreach (DbObjectItem item in TestObjects(db))
             {
                 Assert.True(db.Sensors.InsertRange(item.Id, DbSensorItemTyp.GuardArea_1, 1, 8));
+                db.Sensors.Items.Last().Name = "Шлейф изменен";
+                Assert.True(db.Sensors.Items.Last().Save());
                 for (int serial = 0; serial < 4; serial++)
                 {
                     Assert.NotNull(db.Staffs.Insert(item.Id, serial, "Персонал " + serial, "Phone1=+71111111111"));
@@ -71,8 +77,17 @@ namespace SymeRel.Tests
             Assert.All(bound.Settings.Value.Split('\n').SkipLast(1), line => Assert.EndsWith("\r", line));
             Assert.Equal(db.Groups.SearchByNumber(TEST_SERIAL + 1).Id, bound.GroupId);
             Assert.Equal(32, db.Sensors.Items.Count);
+            Assert.Equal(4, db.Sensors.Items.Count(x => x.Name == "Шлейф изменен"));
             Assert.Equal(16, db.Staffs.Items.Count);
             Assert.Equal(4, db.ObjectsCount);
+
+            // Обслуживание: проверка параметров объектов, затем имена подгрупп
+            string result = "";
+            Assert.True(db.ExecuteCommandCheckObj(ref result), result);
+            Assert.True(db.ExecuteCommandUpdSubgr(ref result), result);
+            db.Objects.Load();
+            Assert.Equal("A=1\r\nInit=AT=1\r\nSubLabel=1\r\nSubPath=[19800000] - Имя 19800000",
+                db.Objects.Items.Single(x => x.Number == TEST_SERIAL).Settings.Value);
 
             // Порядок ObjectsControl.ButtonClearClick
             Assert.True(db.Devices.DeleteRange(TEST_SERIAL, -1));
@@ -138,7 +153,7 @@ namespace SymeRel.Tests
 
             PostgreSqlBuilder insert = new PostgreSqlBuilder(DbDeviceItem.TABLE_NAME);
             insert.Add("device_number", 7);
-            insert.Add("name", "Прибор 'A'; DROP TABLE device; --");
+            insert.Add("name", @"Прибор 'A'\1; DROP TABLE device; --");
             insert.Add("capture_time", time);
             insert.Add("device_data", data);
             object id = db.Database.ExecuteScalar(insert.GetInsertText(DbDeviceItem.PRIMARY_KEY));
@@ -146,7 +161,7 @@ namespace SymeRel.Tests
 
             db.Devices.Load();
             DbDeviceItem device = db.Devices.Items.Single();
-            Assert.Equal("Прибор 'A'; DROP TABLE device; --", device.Name);
+            Assert.Equal(@"Прибор 'A'\1; DROP TABLE device; --", device.Name);
             Assert.Equal(data, device.Data);
             Assert.Equal(time, device.CaptureTime);
 

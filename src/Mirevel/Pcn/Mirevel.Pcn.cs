@@ -142,8 +142,9 @@ namespace Mirevel.Pcn
             offsetEnd = _value.SearchEx("\n", offsetStart);
             if (offsetEnd == -1)
             {
-                // A key on a final line with no terminating '\n' reports not found.
-                return false;
+                // A key on a final line with no terminating '\n' has its value run to the end of
+                // the text.
+                offsetEnd = _value.Length + 1;
             }
             offsetEnd = offsetEnd - 1;
             // This steps back from the '\n' and also over a preceding '\r', so CRLF and LF lines
