@@ -74,7 +74,7 @@ namespace SharpLib
             _callback = callback;
             _data = data;
             
-			_id = ++_sharedId;
+			_id = Interlocked.Increment(ref _sharedId);
 		}
 
 		~CoreTimer()
@@ -192,10 +192,11 @@ namespace SharpLib
         static void TickTimer()
         {
             // Callbacks run while the lock is held, so Register and Unregister from other threads
-            // wait for the whole pass.
+            // wait for the whole pass. The pass walks a copy, so a callback may register or
+            // dispose timers on this thread.
             lock (_lock)
             {
-                foreach (CoreTimer timer in _list)
+                foreach (CoreTimer timer in _list.ToArray())
                 {
                     timer.Tick();
                 }

@@ -87,7 +87,7 @@ namespace SharpLib
             buf.AddByte16(Code, Endianess.Little);
             buf.AddByte8((byte)Typ);
             buf.AddByte8(Len);
-            buf.AddBuffer(Data, 0, Len);
+            buf.AddBuffer(Data, 0, DATA_SIZE);  // вся область данных, Len - сколько в ней полезных
             return buf.Buffer;
         }
         void SetBuffer(byte[] buffer)

@@ -181,12 +181,12 @@ namespace DevicePort
 
             byte[] data = packet.Data;
             int offset = 0;
-            // Записи событий: 22 байта и данные длиной из байта 21.
-            while (offset + 22 <= data.Length && data[offset] == (byte)MsrvRecordTyp.Event)
+            // Записи событий: 18 байт заголовка и атомарное событие фиксированного размера.
+            int size = 18 + MsrvAtomicEvent.TOTAL_SIZE;
+            while (offset + size <= data.Length && data[offset] == (byte)MsrvRecordTyp.Event)
             {
-                int size = 22 + data[offset + 21];
                 MsrvRecordEvent evt = new MsrvRecordEvent();
-                evt.Buffer = Mem.Clone(data, offset, Math.Min(size, data.Length - offset));
+                evt.Buffer = Mem.Clone(data, offset, size);
                 offset += size;
 
                 Print(string.Format("Событие: прибор {0}, раздел {1}, код {2} ({3}), данные {4}",

@@ -54,11 +54,14 @@ namespace SymeRel.Tests
             plugin.SendTest();
             Assert.True(Poll.Until(() => log.Has("Принят TEST_ACK") && plugin.TimerTest.IsRun, 10000, plugin));
 
+            // Два события в одном пакете записей
             plugin.SendEvent(7, 2, MsrvEventTyp.SEC_SHLEIF_ALARM, 3);
+            plugin.SendEvent(8, 2, MsrvEventTyp.SEC_MODE_OFF, -1);
             Assert.True(Poll.Until(() => log.Has("События доставлены"), 10000, plugin));
             Poll.Until(() => false, 1000, plugin);
 
             Assert.Equal(1, server.Count("Событие: прибор 19800001, раздел 2, код 7 (SEC_SHLEIF_ALARM), данные 3"));
+            Assert.Equal(1, server.Count("(SEC_MODE_OFF), данные -"));
             Assert.True(plugin.IsConnect);
             port.Stop();
         }
@@ -89,6 +92,25 @@ namespace SymeRel.Tests
             Assert.True(Poll.Until(() => log.Has("Следующая попытка через 25 сек") && plugin.TimerTest.IsRun, 10000, plugin));
             Assert.False(plugin.IsConnect);
             Assert.Equal(25000, plugin.TimerTest.Period);
+        }
+
+        /// <summary>
+        /// Обработчик таймера снимает свой таймер и заводит новый на потоке таймеров.
+        /// </summary>
+        [Fact]
+        public void TimerCallbackDisposesItselfAndRegistersAnother()
+        {
+            CoreTimer next = null;
+            CoreTimer first = ServerTimer.Register((timer, data) =>
+            {
+                timer.Dispose();
+                next = ServerTimer.Register();
+                next.Start(100);
+                return 0;
+            });
+            first.Start(100);
+
+            Assert.True(Poll.Until(() => next != null && next.IsStop, 3000));
         }
 
         [Fact]
