@@ -301,6 +301,11 @@ namespace SymeRel
 				// Назначем задержку в интервале 0...59 секунд.
 				EventSeqTimerRand = Rand.GetInt(60);
 			}
+			else
+			{
+				// Без случайной задержки - и без остатка задержки прежней последовательности.
+				EventSeqTimerRand = 0;
+			}
 
 			// С чего нужно начать последовательность.
 			_eventSeqModel = model;

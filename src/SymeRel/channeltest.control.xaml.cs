@@ -246,13 +246,17 @@ namespace SymeRel
 
             // Opening runs on a new thread so the UI does not wait on the connection. The protocol
             // is opened only if the TCP channel opened, and a failed attempt leaves the indicator
-            // unchanged.
+            // unchanged; a TCP channel whose protocol did not open is closed again.
             Thread thread = new Thread(
                 delegate()
                 {
                     if (_channelTcp.Open() && _msrv.Open())
                     {
                         IsConnect = true;
+                    }
+                    else
+                    {
+                        _channelTcp.Close();
                     }
                 }
             );
