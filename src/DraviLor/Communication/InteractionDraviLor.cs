@@ -76,7 +76,6 @@ namespace DraviLor.Communication
                 _hDll = LoadLibraryEx(pathDll, IntPtr.Zero, 0);
                 if (_hDll == IntPtr.Zero)
                 {
-                    int result = Marshal.GetLastWin32Error();
                     resultStr = "Модуль связи с ПЦН не загружен: " + pathDll;
                     IsSuccessLoadDll = false;
                     return false;
@@ -316,13 +315,12 @@ namespace DraviLor.Communication
             // The callback parameter is read as an int client handle, so every handle given to the
             // library must point to memory holding that handle; the value is looked up in the
             // authorised list and events for unknown handles are discarded.
-            object excess = Marshal.PtrToStructure(parameter, typeof(int));
+            int hClient = Marshal.PtrToStructure<int>(parameter);
             byte[] localInBuffer = new byte[pInBufferSize];
             // The native input buffer is copied before the event is raised, so handlers never hold
             // a pointer into library memory after the callback returns.
             if (pInBufferSize > 0) Marshal.Copy(pInBuffer, localInBuffer, 0, pInBufferSize);
 
-            int hClient = (int)excess;
                 if (CliEntryGetById(hClient) != null)
                 {
                     if (EventDraviLor != null) EventDraviLor(hClient, eventCode, localInBuffer);
@@ -358,7 +356,7 @@ namespace DraviLor.Communication
             // A fixed 500 KB output buffer is used for every call; any caller-supplied output
             // bytes are copied to its start first, so an output array longer than this would fail.
             byte[] outData = new byte[1024*500];
-            if (pOutBuffer != null) Mem.Copy(outData, pOutBuffer, pOutBuffer.Count());
+            if (pOutBuffer != null) Mem.Copy(outData, pOutBuffer, pOutBuffer.Length);
             unsafe
             {
                 // Both arrays are pinned only for the duration of the native call; pInBuffer must
@@ -518,7 +516,7 @@ namespace DraviLor.Communication
                 byte[] bufSend = new byte[0];
                 byte[] outData = null;
                 string resultStrLoc = "";
-                if (FenlevelIoCtrl(hClient, (int)FenlevelOperation.GetUsers, bufSend.ToArray(), ref outData, ref resultStrLoc))
+                if (FenlevelIoCtrl(hClient, (int)FenlevelOperation.GetUsers, bufSend, ref outData, ref resultStrLoc))
                 {
                     resultStrLoc = "";
                     XmlDocument xmlDoc = CreateXml(outData, ref resultStrLoc);
@@ -633,8 +631,8 @@ namespace DraviLor.Communication
             try
             {
                 string resultStrLoc = "";
-                List<uint> listIDGroups = GetListID(hClient, (int)FenlevelOperation.GetIDObjects, ref resultStrLoc);
-                if (listIDGroups == null)
+                List<uint> listIDObjects = GetListID(hClient, (int)FenlevelOperation.GetIDObjects, ref resultStrLoc);
+                if (listIDObjects == null)
                 {
                     resultStr = "Ошибка запроса списка id объектов: " + resultStrLoc;
                     return null;
@@ -642,7 +640,7 @@ namespace DraviLor.Communication
 
 
                 byte[] outData = null;
-                foreach (uint e in listIDGroups)
+                foreach (uint e in listIDObjects)
                 {
                     List<byte> bufSend = new List<byte>();
                     bufSend.AddRange(BitConverter.GetBytes(e));
@@ -894,9 +892,9 @@ namespace DraviLor.Communication
                 if (i > 0)
                 {
                     string xmls = ExtensionString.Ansi.GetString(data, 0, i);
-                    XmlDocument xmlDodPc = new XmlDocument();
-                    xmlDodPc.LoadXml(xmls);
-                    return xmlDodPc;
+                    XmlDocument xmlDoc = new XmlDocument();
+                    xmlDoc.LoadXml(xmls);
+                    return xmlDoc;
                 }
                 else
                 {

@@ -188,7 +188,7 @@ namespace DraviLor.Models
                                 byteArray2[i] = Hex2Dec(s);
                             }
                             // The library's text is windows-1251.
-                            EncryptData = SharpLib.ExtensionString.Ansi.GetString(byteArray2, 0, byteArray2.Count());
+                            EncryptData = SharpLib.ExtensionString.Ansi.GetString(byteArray2, 0, byteArray2.Length);
                         }
                         break;
 

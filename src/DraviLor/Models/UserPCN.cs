@@ -39,7 +39,7 @@ namespace DraviLor.Models
 
         public string FIO { get; set; } = "";
         /// <summary>
-        /// Идентификаторы пользователей в базе
+        /// Идентификаторы объектов пользователя (ссылки)
         /// </summary>
         public List<uint> ListID { set; get; } = new List<uint>();
 
@@ -55,7 +55,7 @@ namespace DraviLor.Models
 
         private int _rights;
         /// <summary>
-        /// Права раовня пользователя
+        /// Права уровня пользователя
         /// </summary>
         public int Rights
         {
@@ -213,9 +213,9 @@ namespace DraviLor.Models
                         var array = ClientFilter.Split(',');
                         for (int i = 0; i < array.Length; i++)
                         {
-                            var prew = array[i];
-                            if (!string.IsNullOrEmpty(prew) && !string.IsNullOrEmpty(prew))
-                                ClientFilterList.Add(prew);
+                            var filter = array[i];
+                            if (!string.IsNullOrEmpty(filter))
+                                ClientFilterList.Add(filter);
                         }
                         break;
                     case "OriginServerId":
@@ -264,26 +264,26 @@ namespace DraviLor.Models
         {
             // The header declares windows-1251, so the string must be saved in that encoding for
             // the declaration to hold.
-            var emp = new StringBuilder("<?xml version=\"1.0\" encoding=\"windows-1251\" ?>\n<userlist>\n<user>\n" );
-            emp.Append("\t\t<var name=\"StructVer\">" + StructVer.ToString() + "</var>\n");
-            emp.Append("\t\t<var name=\"ID\">" + ID.ToString() + "</var>\n");
-            emp.Append("\t\t<var name=\"Role\">" + Role.ToString() + "</var>\n");
-            emp.Append("\t\t<var name=\"Rights\">" + Rights.ToString() + "</var>\n");
-            emp.Append("\t\t<var name=\"Name\">" + SecurityElement.Escape(Name) + "</var>\n");
-            emp.Append("\t\t<var name=\"Descr\">" + SecurityElement.Escape(Descr) + "</var>\n");
-            emp.Append("\t\t<var name=\"Password\">" + SecurityElement.Escape(Password) + "</var>\n");
-            emp.Append("\t\t<var name=\"ObjectCount\">" + ObjectCount.ToString() + "</var>\n");
+            var xml = new StringBuilder("<?xml version=\"1.0\" encoding=\"windows-1251\" ?>\n<userlist>\n<user>\n" );
+            xml.Append("\t\t<var name=\"StructVer\">" + StructVer.ToString() + "</var>\n");
+            xml.Append("\t\t<var name=\"ID\">" + ID.ToString() + "</var>\n");
+            xml.Append("\t\t<var name=\"Role\">" + Role.ToString() + "</var>\n");
+            xml.Append("\t\t<var name=\"Rights\">" + Rights.ToString() + "</var>\n");
+            xml.Append("\t\t<var name=\"Name\">" + SecurityElement.Escape(Name) + "</var>\n");
+            xml.Append("\t\t<var name=\"Descr\">" + SecurityElement.Escape(Descr) + "</var>\n");
+            xml.Append("\t\t<var name=\"Password\">" + SecurityElement.Escape(Password) + "</var>\n");
+            xml.Append("\t\t<var name=\"ObjectCount\">" + ObjectCount.ToString() + "</var>\n");
             // GetSettings already escapes FIO and emits character references, so its result is not
             // passed through Escape a second time.
-            emp.Append("\t\t<var name=\"Settings\">" + GetSettings() + "</var>\n");
-            emp.Append("\t\t<var name=\"Flags\">" + Flags.ToString() + "</var>\n");
-            emp.Append("\t\t<var name=\"ClientTyp\">" + ClientTyp.ToString() + "</var>\n");
-            emp.Append("\t\t<var name=\"EventFilter\">" + SecurityElement.Escape(EventFilter) + "</var>\n");
+            xml.Append("\t\t<var name=\"Settings\">" + GetSettings() + "</var>\n");
+            xml.Append("\t\t<var name=\"Flags\">" + Flags.ToString() + "</var>\n");
+            xml.Append("\t\t<var name=\"ClientTyp\">" + ClientTyp.ToString() + "</var>\n");
+            xml.Append("\t\t<var name=\"EventFilter\">" + SecurityElement.Escape(EventFilter) + "</var>\n");
             // GetClientFilter also overwrites ClientFilter as a side effect, so producing the XML
             // changes this object.
-            emp.Append("\t\t<var name=\"ClientFilter\">" + SecurityElement.Escape(GetClientFilter()) + "</var>\n");
-            emp.Append("\t\t<var name=\"OriginServerId\">" + OriginServerId.ToString() + "</var>\n" + "\t</user>\n</userlist>\n");
-            return emp.ToString();
+            xml.Append("\t\t<var name=\"ClientFilter\">" + SecurityElement.Escape(GetClientFilter()) + "</var>\n");
+            xml.Append("\t\t<var name=\"OriginServerId\">" + OriginServerId.ToString() + "</var>\n" + "\t</user>\n</userlist>\n");
+            return xml.ToString();
         }
 
         private string GetSettings()
@@ -297,16 +297,16 @@ namespace DraviLor.Models
 
         private string GetClientFilter()
         {
-            var string_ = "";
-            foreach(var prew in ClientFilterList )
+            var clientFilter = "";
+            foreach(var filter in ClientFilterList )
             {
-                string_ += prew + ",";
+                clientFilter += filter + ",";
             }
             // Writing the list back here keeps ClientFilter in step with ClientFilterList, so any
             // edit made to the list wins over the string read from XML. Every item is followed by
             // a comma, so ["a","b"] gives "a,b,".
-            this.ClientFilter = string_;
-            return string_;
+            this.ClientFilter = clientFilter;
+            return clientFilter;
         }
 
         /// <summary>
