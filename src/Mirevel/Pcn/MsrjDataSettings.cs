@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Automation;
 using SharpLib;
 
 namespace Mirevel.Pcn
@@ -47,7 +46,7 @@ namespace Mirevel.Pcn
         private const string MS_DATA_ADAPTER_PARAM_INCOMING_SMS_LIMIT = "IncomingSMSLimit";
         private const string MS_DATA_ADAPTER_PARAM_INCOMING_RING_LIMIT = "IncomingRingLimit";
         private const string MS_DATA_ADAPTER_PARAM_DEVICE_LIST = "DeviceList";
-        private const string MS_DATA_ADAPTER_PARAM_INTERFACCE = "Interface";
+        private const string MS_DATA_ADAPTER_PARAM_INTERFACE = "Interface";
         private const string MS_DATA_ADAPTER_PARAM_METRIC = "Metric";
 
         // Параметры объекта MS
@@ -421,7 +420,7 @@ namespace Mirevel.Pcn
         {
             WriteBoolean(MS_DATA_OBJECT_SHL_MODEONOFF_HIDE, value);
         }
-        public void SetTimerIntChannel(AlmeviaChannelTyp typ, int value)
+        public void SetTimerIndChannel(AlmeviaChannelTyp typ, int value)
         {
             switch (typ)
             {
@@ -430,7 +429,7 @@ namespace Mirevel.Pcn
                 case AlmeviaChannelTyp.Eth: WriteInt(MS_DATA_OBJECT_TIMER_IND_ETH, value); break;
             }
         }
-        public void SetTimerFaultChannel(AlmeviaChannelTyp typ, int value)
+        public void SetTimerFailedChannel(AlmeviaChannelTyp typ, int value)
         {
             switch (typ)
             {
