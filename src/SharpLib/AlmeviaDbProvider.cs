@@ -194,7 +194,7 @@ namespace SharpLib
         /// </summary>
         private string CheckedDBVersion(string verToCheck)
         {
-            bool flag = true;
+            bool isPresent20 = true;
 
             // Any version string outside the three listed, including values read from
             // databaseinfo, gets the full 2.0 check.
@@ -208,7 +208,7 @@ namespace SharpLib
                 else
                 {
                     Tracer.TraceMod(DebugLevel.Error, "Database", 0, "Нет таблицы shift");
-                    flag = false;
+                    isPresent20 = false;
                 }
                 if (this._database.IsPresentTable("deviceinfo"))
                 {
@@ -217,7 +217,7 @@ namespace SharpLib
                 else
                 {
                     Tracer.TraceMod(DebugLevel.Error, "Database", 0, "Нет таблицы deviceinfo");
-                    flag = false;
+                    isPresent20 = false;
                 }
                 if (this._database.IsPresentColumn("object", "gbr"))
                 {
@@ -226,7 +226,7 @@ namespace SharpLib
                 else
                 {
                     Tracer.TraceMod(DebugLevel.Error, "Database", 0, "Нет колонки gbr в таблице object");
-                    flag = false;
+                    isPresent20 = false;
                 }
                 if (this._database.IsPresentColumn("device", "signal_info"))
                 {
@@ -235,7 +235,7 @@ namespace SharpLib
                 else
                 {
                     Tracer.TraceMod(DebugLevel.Error, "Database", 0, "Нет колонки signal_info в таблице device");
-                    flag = false;
+                    isPresent20 = false;
                 }
                 if (this._database.IsPresentColumn("event", "shift_id"))
                 {
@@ -244,7 +244,7 @@ namespace SharpLib
                 else
                 {
                     Tracer.TraceMod(DebugLevel.Error, "Database", 0, "Нет колонки shift_id в таблице event");
-                    flag = false;
+                    isPresent20 = false;
                 }
                 if (this._database.IsPresentColumn("event", "channel_net"))
                 {
@@ -253,7 +253,7 @@ namespace SharpLib
                 else
                 {
                     Tracer.TraceMod(DebugLevel.Error, "Database", 0, "Нет колонки channel_net в таблице event");
-                    flag = false;
+                    isPresent20 = false;
                 }
                 if (this._database.IsPresentColumn("event", "event_create_time"))
                 {
@@ -262,10 +262,10 @@ namespace SharpLib
                 else
                 {
                     Tracer.TraceMod(DebugLevel.Error, "Database", 0, "Нет колонки event_create_time в таблице event");
-                    flag = false;
+                    isPresent20 = false;
                 }
             }
-            bool flag2 = true;
+            bool isPresent112 = true;
             if (verToCheck != "1.9" && verToCheck != "1.10")
             {
                 Tracer.TraceMod(DebugLevel.Info, "Database", 0, "Проверки остальных изменений версии 1.12");
@@ -276,7 +276,7 @@ namespace SharpLib
                 else
                 {
                     Tracer.TraceMod(DebugLevel.Error, "Database", 0, "Нет колонки sensor_guid в таблице sensor");
-                    flag2 = false;
+                    isPresent112 = false;
                 }
                 if (this._database.IsPresentColumn("object", "object_guid"))
                 {
@@ -285,10 +285,10 @@ namespace SharpLib
                 else
                 {
                     Tracer.TraceMod(DebugLevel.Error, "Database", 0, "Нет колонки object_guid в таблице object");
-                    flag2 = false;
+                    isPresent112 = false;
                 }
             }
-            bool flag3 = true;
+            bool isPresent110 = true;
             if (verToCheck != "1.9")
             {
                 Tracer.TraceMod(DebugLevel.Info, "Database", 0, "Проверки остальных изменений версии 1.10");
@@ -299,23 +299,23 @@ namespace SharpLib
                 else
                 {
                     Tracer.TraceMod(DebugLevel.Error, "Database", 0, "Нет колонки device_addr в таблице event");
-                    flag3 = false;
+                    isPresent110 = false;
                 }
             }
             // The failed checks are evaluated lowest level first, so one missing older object
             // wins. For example, a claimed 2.0 that lacks event.device_addr drops to 1.9 even if
             // every 2.0 object is present.
-            if (!flag3)
+            if (!isPresent110)
             {
                 Tracer.TraceMod(DebugLevel.Info, "Database", 0, "Версия при детальной проверке снижена с " + verToCheck + " до 1.9");
                 return "1.9";
             }
-            if (!flag2)
+            if (!isPresent112)
             {
                 Tracer.TraceMod(DebugLevel.Info, "Database", 0, "Версия при детальной проверке снижена с " + verToCheck + " до 1.10");
                 return "1.10";
             }
-            if (!flag)
+            if (!isPresent20)
             {
                 Tracer.TraceMod(DebugLevel.Info, "Database", 0, "Версия при детальной проверке снижена с " + verToCheck + " до 1.12");
                 return "1.12";

@@ -245,7 +245,7 @@ namespace SharpLib
                     m_LastConnect = true;
                     // After the next drop, three port-only attempts are made before the address
                     // changes.
-                    m_CountPort = 3;
+                    m_CountPort = CHANNEL_SOCKET_SUCCESS_TRY;
 
                     DELETE_TASK(EErrorChannel.CODE_CHANNEL_ERR_NONE);
                     break;

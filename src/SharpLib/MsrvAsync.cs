@@ -184,7 +184,7 @@ public class MsrvAsync : ProtoBase
     // 0xXXYY(FF-Is_device_present,FF-Is_server_port):0xZZQQ(FF-Integers_Bits,FF-Factor);
     public static UInt32 GetKey1()
     {
-        return (UInt32)MSRV_KEY_1;
+        return MSRV_KEY_1;
     }
 
     // Для работы с USB- , RS- и IrDa-портами применяется ключ 'k2'
@@ -209,7 +209,7 @@ public class MsrvAsync : ProtoBase
         UInt32 v1 = ExtensionBuffer.GetByte32Ex(w, 0, Endianess.Little);
         UInt32 v2 = ExtensionBuffer.GetByte32Ex(w, 4, Endianess.Little);
 
-        return (UInt32)(v1 ^ v2 ^ id);
+        return v1 ^ v2 ^ id;
     }
 
     // Для работы с USB- , RS- и IrDa-портами применяется ключ 'k3',
@@ -240,7 +240,7 @@ public class MsrvAsync : ProtoBase
         packet.Typ = (MsrvTyp)buffer[3];
 
         // decode 0
-        buffer = Decode(buffer, 4, buffer.Length - 4, (UInt32)MSRV_KEY_1);
+        buffer = Decode(buffer, 4, buffer.Length - 4, MSRV_KEY_1);
         if (!Crc16.Check(buffer, 4, 8, false)) return MsrvError.CrcHeader;
 
         packet.DestId = ExtensionBuffer.GetByte32Ex(buffer, 4, Endianess.Little);     // DEST ADR
@@ -305,7 +305,7 @@ public class MsrvAsync : ProtoBase
 
         // encode 1 key
         Mem.PutByte8(packet, MSRV_HLEN + 2, (byte)sp);      // подпакет
-        Mem.Copy(packet, MSRV_HLEN + MSRV_HLEN - 11, buffer);          // данные
+        Mem.Copy(packet, MSRV_HLEN + 3, buffer);          // данные
 
         Crc16.Check(packet, MSRV_HLEN, blen + 3, true);         // CRC
 
