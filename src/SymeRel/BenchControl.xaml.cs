@@ -299,7 +299,7 @@ namespace SymeRel
                     // Each user's block moves on by AmountOfDevices + 1. With 4 devices, serials
                     // S..S+3 are followed by S+5..S+8, leaving one number unused in between.
                     startDevSerial = startDevSerial + SharpLib.Program.Config.AmountOfDevices + 1;
-                    startObjectNumber = startObjectNumber + (int)(perUserInDev * (int)SharpLib.Program.Config.AmountOfGroups + 1);
+                    startObjectNumber = startObjectNumber + perUserInDev * (int)SharpLib.Program.Config.AmountOfGroups + 1;
                 }
 
             }

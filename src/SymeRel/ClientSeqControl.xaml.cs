@@ -159,8 +159,7 @@ namespace SymeRel
 			{
 				// Разбираем XML команду.
 				string exception = "";
-				XmlDocument doc = null;
-				doc = _fenlevelService.CreateXml(info, ref exception);
+				XmlDocument doc = _fenlevelService.CreateXml(info, ref exception);
 				// Schedule events are accepted even when their XML does not parse. Every other
 				// code with a null document is logged and dropped, which is why the cases below
 				// still check for null.

@@ -8,8 +8,6 @@ using System.Windows.Controls;
 using System.Threading;
 using System.Diagnostics;
 
-using NpgsqlTypes;
-
 using DraviLor;
 using SharpLib;
 using DraviLor.Communication;
@@ -505,7 +503,7 @@ namespace SymeRel
             string strErrDesc = "";
             byte[] bufAns = null;
             List<byte> lbuf = new List<byte>();
-            bOK = _fenlevel.FenlevelIoCtrl(FenlevelCliId, 21, lbuf.ToArray(), ref bufAns, ref strErrDesc);
+            bOK = _fenlevel.FenlevelIoCtrl(FenlevelCliId, (int)FenlevelOperation.GetUsers, lbuf.ToArray(), ref bufAns, ref strErrDesc);
             if (bOK)
             {
                 // An empty answer means no users exist. bOK stays true, so the caller goes

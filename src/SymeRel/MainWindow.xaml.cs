@@ -89,10 +89,10 @@ namespace SymeRel
             _channelTcp.ModTraceListener += OnModuleTraceListener;
             _msrv.ModTraceListener += OnModuleTraceListener;
 
-            PART_chanel_Grps_1.Init(this);
-            PART_chanel_Grps_2.Init(this);
-            PART_chanel_Eth.Init(this);
-            PART_eventSendControl.Init(this, PART_chanel_Grps_1, PART_chanel_Grps_2, PART_chanel_Eth);
+            PART_channel_Gprs_1.Init(this);
+            PART_channel_Gprs_2.Init(this);
+            PART_channel_Eth.Init(this);
+            PART_eventSendControl.Init(this, PART_channel_Gprs_1, PART_channel_Gprs_2, PART_channel_Eth);
             PART_objectsControl.Init(this, _dbProvider);
             PART_objectsControl.PART_clientSeqControl._fenlevelService.ModTraceListener += OnModuleTraceListener;
 

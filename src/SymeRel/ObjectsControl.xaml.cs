@@ -48,7 +48,7 @@ namespace SymeRel
             // _dbProvider.
             PART_benchControl.Init(dataProvider, dbProvider, TestSerial, PART_eventSeqControl, PART_clientSeqControl);
         }
-        #region //=========================================================== Capcay
+        #region //=========================================================== Проверка сервера
 
         /// <summary>Есть ли сервер в памяти данного процесса.</summary>
         bool IsServerRun()
@@ -57,7 +57,7 @@ namespace SymeRel
             // inspects a running server.
             return !WindowMessageBox.ShowQuestion("Операции с базой должны выполняться при выключенном сервере. Продолжить?");
         }
-        #endregion //========================================================= Capcay
+        #endregion //========================================================= Проверка сервера
 
         #region PART_Panel
 
@@ -180,9 +180,8 @@ namespace SymeRel
                 // left of objectCount. With objectCount 10 and objectByGroupCount 4, the groups
                 // get 4, 4 and 2.
                 int numObjInGroupReal = objectCount - objectNumber + TestSerial >= objectByGroupCount ? objectByGroupCount : objectCount - objectNumber + TestSerial;
-                // The start number reduces to objectNumber, so object numbers run on from
-                // TestSerial without gaps across groups.
-                _dbProvider.Objects.InsertRange(group.Id, TestSerial + objectNumber - TestSerial, numObjInGroupReal);
+                // Object numbers run on from TestSerial without gaps across groups.
+                _dbProvider.Objects.InsertRange(group.Id, objectNumber, numObjInGroupReal);
                 objectNumber += numObjInGroupReal;
             }
             // Имитация связывания объектов с разделами
@@ -322,12 +321,12 @@ namespace SymeRel
             int countNeed = join.ToList().Count;
             int countDone = 0;
             WindowWait.Max = countNeed;
-            foreach (var τ in join)
+            foreach (var item in join)
             {
                 // Индикация
                 WindowWait.Curr = ++countDone;
                 //
-                _dbProvider.Staffs.Delete(τ.staffItem);
+                _dbProvider.Staffs.Delete(item.staffItem);
             }
             WindowWait.Percent = -1;
         }
@@ -343,12 +342,12 @@ namespace SymeRel
             int countNeed = join.ToList().Count;
             int countDone = 0;
             WindowWait.Max = countNeed;
-            foreach (var τ in join)
+            foreach (var item in join)
             {
                 // Индикация
                 WindowWait.Curr = ++countDone;
                 //
-                _dbProvider.Plans.Delete(τ.planItem);
+                _dbProvider.Plans.Delete(item.planItem);
             }
             WindowWait.Percent = -1;
         }
@@ -364,12 +363,12 @@ namespace SymeRel
             int countNeed = join.ToList().Count;
             int countDone = 0;
             WindowWait.Max = countNeed;
-            foreach (var τ in join)
+            foreach (var item in join)
             {
                 // Индикация
                 WindowWait.Curr = ++countDone;
                 //
-                _dbProvider.Sensors.Delete(τ.sensorItem);
+                _dbProvider.Sensors.Delete(item.sensorItem);
             }
             WindowWait.Percent = -1;
         }

@@ -14,7 +14,7 @@ namespace SymeRel
         /// data from this table.
         /// </summary>
         private ComboBoxConverterTable<int> _tableShl;
-        private ComboBoxConverterTable<int> _tableRadel;
+        private ComboBoxConverterTable<int> _tableRazdel;
         /// <summary>
         /// Key numbers start at 0, so this table holds 33 entries, 0 to 32.
         /// </summary>
@@ -27,7 +27,7 @@ namespace SymeRel
                 int index = PART_comboBoxTime.SelectedIndex;
                 // The value is looked up by the position of the selected entry, so the combo must
                 // list exactly the entries of this table, in the same order.
-                return (TimeSpan)_tableTime.IndexToValue(index);
+                return _tableTime.IndexToValue(index);
             }
 
             set { PART_comboBoxTime.SelectedIndex = _tableTime.ValueToIndex(value); }
@@ -38,7 +38,7 @@ namespace SymeRel
             get
             {
                 int index = PART_comboBoxEvent.SelectedIndex;
-                return (MsrvEventTyp)_tableEvent.IndexToValue(index);
+                return _tableEvent.IndexToValue(index);
             }
 
             set { PART_comboBoxEvent.SelectedIndex = _tableEvent.ValueToIndex(value); }
@@ -54,7 +54,7 @@ namespace SymeRel
                     return -1;
 
                 int index = PART_comboBoxData.SelectedIndex;
-                return (int)table.IndexToValue(index);
+                return table.IndexToValue(index);
             }
             set
             {
@@ -132,9 +132,9 @@ namespace SymeRel
             for (int i = 1; i <= 24; i++)
                 _tableShl.Add(i, "Шлейф " + i.ToString());
             // -----------------------------------------------------------------
-            _tableRadel = new ComboBoxConverterTable<int>();
+            _tableRazdel = new ComboBoxConverterTable<int>();
             for (int i = 1; i <= 16; i++)
-                _tableRadel.Add(i, "Раздел " + i.ToString());
+                _tableRazdel.Add(i, "Раздел " + i.ToString());
 
             // -----------------------------------------------------------------
             _tableKey = new ComboBoxConverterTable<int>();
